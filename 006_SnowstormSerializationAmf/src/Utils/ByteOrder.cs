@@ -1,0 +1,10 @@
+namespace Snowstorm.Serialization.Amf.Utils
+{
+    /// <summary>
+    /// Only LittleEndian makes AMFBinaryReader and AMFBinaryWriter reverse bytes.
+    /// </summary>
+    public enum ByteOrder
+    {
+        LittleEndian, BigEndian
+    };
+}

@@ -1,0 +1,18 @@
+namespace com.garrarel.snowstorm.communication.messaging.exceptions
+{
+	[allalor.common.typeregistry.RemoteClass(alias = "com.garrarel.snowstorm.communication.exception.ServerException")]
+	public class ServerException : ClientServerException
+	{
+		public object cause;
+
+		public ServerException()
+		{
+			// ctor	
+		}
+
+		override public string ToString()
+		{
+			return string.Format("[ServerException name='{0}', stackMessage='{1}', message='{2}', suppressed='{3}', localizedMessage='{4}', cause='{5}']", new object[] { this.name, this.stackMessage, this.message, this.suppressed, this.localizedMessage, this.cause });
+		}
+	}
+}
