@@ -10,5 +10,13 @@ namespace System.Reflection
             // Cloner skips every member for which this returns true.
             return memberInfo.GetCustomAttributes(typeof (TransientAttribute), true).Any();
         }
+
+        /// <summary>
+        /// True for an indexed property, which has no single value to copy or write.
+        /// </summary>
+        public static bool IsMultidimensional(this PropertyInfo propertyInfo)
+        {
+            return propertyInfo.GetIndexParameters().Length > 0;
+        }
     }
 }

@@ -1,0 +1,28 @@
+using System;
+
+namespace Example
+{
+    /// <summary>
+    /// One command per library: each plays only the caller's (or the engine's) part and prints what
+    /// the library returned.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                Console.WriteLine("usage: example <command> [arguments...]; see README.md");
+                return 1;
+            }
+            var rest = new string[args.Length - 1];
+            Array.Copy(args, 1, rest, 0, rest.Length);
+            switch (args[0])
+            {
+                default:
+                    Console.WriteLine("unknown command '{0}'", args[0]);
+                    return 1;
+            }
+        }
+    }
+}
