@@ -19,6 +19,7 @@ namespace Example
             Array.Copy(args, 1, rest, 0, rest.Length);
             switch (args[0])
             {
+                case "prefab": return PrefabCommand.Run(rest);
                 default:
                     Console.WriteLine("unknown command '{0}'", args[0]);
                     return 1;

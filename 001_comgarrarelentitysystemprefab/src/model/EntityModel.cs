@@ -221,9 +221,7 @@ namespace com.garrarel.entitysystem.prefab.model
                 {
                     dataCom = com as object;
 
-                    // IsInstanceOfType also accepts subclasses, so here strict mode matches more
-                    // than the exact type.
-                    if(type.IsInstanceOfType(dataCom))
+                    if(type == dataCom.GetType())
                     {
                         l.Add(dataCom);
                     }
