@@ -20,6 +20,7 @@ namespace Example
             switch (args[0])
             {
                 case "prefab": return PrefabCommand.Run(rest);
+                case "json": return JsonCommand.Run(rest);
                 default:
                     Console.WriteLine("unknown command '{0}'", args[0]);
                     return 1;
