@@ -19,6 +19,7 @@ namespace Example
             Array.Copy(args, 1, rest, 0, rest.Length);
             switch (args[0])
             {
+                case "amf": return AmfCommand.Run(rest);
                 case "prefab": return PrefabCommand.Run(rest);
                 case "json": return JsonCommand.Run(rest);
                 default:

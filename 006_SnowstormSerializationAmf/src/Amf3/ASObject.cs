@@ -9,8 +9,12 @@ namespace Snowstorm.Serialization.Amf.Amf3
     {
         public string TypeName { get; set; }
 
+        /// <summary>
+        /// An anonymous object: its class name is empty.
+        /// </summary>
         public ASObject()
         {
+            TypeName = "";
         }
 
         public ASObject(string typeName)

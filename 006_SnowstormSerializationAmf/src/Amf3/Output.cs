@@ -382,8 +382,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
         }
 
         /// <summary>
-        /// Each element is written at its own CLR width (float, double or decimal), as picked by
-        /// the runtime type check.
+        /// Each element is written as an 8-byte double, the only width a reader can expect.
         /// </summary>
         public void writeVectorNumber(IList array, Serializer serializer)
         {
@@ -404,9 +403,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
                 for (int i = 0; i < len; i++)
                 {
                     var value = array[i];
-                    if (value is float) bufWritter.Write((float)value);
-                    else if (value is double) bufWritter.Write((double)value);
-                    else if (value is decimal) bufWritter.Write((decimal)value);
+                    bufWritter.Write(Convert.ToDouble(value));
                 }
                 this.amf3_mode--;
             }
@@ -607,9 +604,10 @@ namespace Snowstorm.Serialization.Amf.Amf3
                         type = 7;
                         putInteger(type);
                         putString(className);
-                        // Externalizable classes also take a slot in the class table, which keeps
-                        // later trait indices aligned with the reader's count.
-                        refStorage.classStorage.storeClassReference(new ClassReference(className, 1, new List<string>()));
+                        // Externalizable classes also take a slot in the class table (once per
+                        // class), which keeps later trait indices aligned with the reader's count.
+                        var extRef = new ClassReference(className, 1, new List<string>());
+                        if (!refStorage.classStorage.hasClassReference(extRef)) refStorage.classStorage.storeClassReference(extRef);
                         (aObject as IExternalizable).writeExternal(new DataOutput(this, serializer));
                     }
                     else

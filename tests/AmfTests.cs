@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Text;
+using allalor.common.typeregistry;
+using com.garrarel.common.messaging.tuple;
+using Snowstorm.Serialization.Amf;
+using Snowstorm.Serialization.Amf.Amf3;
+using Snowstorm.Serialization.Amf.Attribute;
+using Xunit;
+
+namespace Client.Tests
+{
+    public enum AmfColor { Red, Green, Blue }
+
+    [RemoteClass(alias = "amf.test.Node")]
+    public class AmfNode
+    {
+        public int Id;
+        public AmfNode Next;
+        [Transient] public string Scratch;
+    }
+
+    [RemoteClass(alias = "amf.test.Ext")]
+    public class AmfExt : IExternalizable
+    {
+        public int X;
+        public string Tag;
+        public object Payload;
+        public void writeExternal(IDataOutput o) { o.writeInt(X); o.writeUTF(Tag); o.writeObject(Payload); o.writeBoolean(true); }
+        public void readExternal(IDataInput i) { X = i.readInt(); Tag = i.readUTF(); Payload = i.readObject(); Assert.True(i.readBoolean()); }
+    }
+
+    [RemoteClass(alias = "amf.test.Graph")]
+    public class AmfGraph
+    {
+        public object Null = "not null";
+        public bool Flag;
+        public int Int;
+        public long Long;
+        public double Dbl;
+        public string S1, S2;
+        public DateTime When;
+        public AmfColor Color;
+        public int[] Ints;
+        public object[] Objs;
+        public List<int> LInts;
+        public List<long> LLongs;
+        public List<double> LDbls;
+        public List<AmfNode> Nodes;
+        public Dictionary<string, int> Dict;
+        public byte[] Bytes;
+        public AmfNode A, B;
+        public AmfGraph Self;
+        public AmfExt Ext;
+        public string Name { get; set; }
+    }
+
+    [RemoteClass(alias = "amf.test.Conv")]
+    public class AmfConv
+    {
+        public int I; public long L; public float F; public double D; public short S; public int? N;
+        public AmfColor E, E2;
+        public List<string> Names; public float[] Fs; public List<float> LFs; public Dictionary<string, long> Map, Map2;
+    }
+
+    public class AmfTests
+    {
+        static AmfTests()
+        {
+            foreach (var t in new[] { typeof(AmfNode), typeof(AmfExt), typeof(AmfGraph), typeof(AmfConv) }) TypeRegistry.RegisterType(t);
+        }
+
+        private static T RoundTrip<T>(object o) { return (T)AmfUtils.Deserialize(AmfUtils.Serialize(o)); }
+
+        private static int Count(byte[] haystack, string s)
+        {
+            var needle = Encoding.UTF8.GetBytes(s);
+            int n = 0;
+            for (int i = 0; i + needle.Length <= haystack.Length; i++)
+                if (haystack.Skip(i).Take(needle.Length).SequenceEqual(needle)) n++;
+            return n;
+        }
+
+        private static AmfGraph NewGraph()
+        {
+            var shared = new AmfNode { Id = 7, Scratch = "tmp" };
+            return new AmfGraph
+            {
+                Null = null, Flag = true, Int = -5, Long = 1L << 40, Dbl = 2.5, S1 = "twice-string", S2 = "twice-string",
+                When = new DateTime(2020, 5, 6, 7, 8, 9, 123, DateTimeKind.Utc), Color = AmfColor.Blue,
+                Ints = new[] { 1, -2, 300 }, Objs = new object[] { "x", 4, null, true },
+                LInts = new List<int> { 1, -1 }, LLongs = new List<long> { 0, 4000000000 }, LDbls = new List<double> { 0.5, -1e300 },
+                Nodes = new List<AmfNode> { new AmfNode { Id = 1 }, new AmfNode { Id = 2 } },
+                Dict = new Dictionary<string, int> { { "a", 1 }, { "b", 2 } }, Bytes = new byte[] { 0, 255, 17 },
+                A = shared, B = shared, Ext = new AmfExt { X = 42, Tag = "ext", Payload = shared }, Name = "prop",
+            };
+        }
+
+        [Fact]
+        public void J1_RoundTripGivesEqualGraph()
+        {
+            var g = NewGraph();
+            g.Self = g;
+            var bytes = AmfUtils.Serialize(g);
+            Assert.Equal(1, Count(bytes, "twice-string"));
+            var r = (AmfGraph)AmfUtils.Deserialize(bytes);
+
+            Assert.Null(r.Null);
+            Assert.True(r.Flag);
+            Assert.Equal((-5, 1L << 40, 2.5, "twice-string", "twice-string"), (r.Int, r.Long, r.Dbl, r.S1, r.S2));
+            Assert.Equal(g.When, r.When);
+            Assert.Equal(AmfColor.Blue, r.Color);
+            Assert.Equal(g.Ints, r.Ints);
+            Assert.Equal(g.Objs, r.Objs);
+            Assert.Equal(g.LInts, r.LInts);
+            Assert.Equal(g.LLongs, r.LLongs);
+            Assert.Equal(g.LDbls, r.LDbls);
+            Assert.Equal(new[] { 1, 2 }, r.Nodes.Select(n => n.Id));
+            Assert.Equal(g.Dict, r.Dict);
+            Assert.Equal(g.Bytes, r.Bytes);
+            Assert.Equal(7, r.A.Id);
+            Assert.Null(r.A.Scratch);
+            Assert.Same(r.A, r.B);
+            Assert.Same(r, r.Self);
+            Assert.Equal((42, "ext"), (r.Ext.X, r.Ext.Tag));
+            Assert.Same(r.A, r.Ext.Payload);
+            Assert.Equal("prop", r.Name);
+        }
+
+        [Fact]
+        public void J1_UnregisteredClassNameGivesASObject()
+        {
+            var unknown = new ASObject("amf.test.NobodyRegisteredThis") { { "a", 1 }, { "b", "x" } };
+            var r = RoundTrip<ASObject>(unknown);
+            Assert.Equal("amf.test.NobodyRegisteredThis", r.TypeName);
+            Assert.Equal(1, r["a"]);
+            Assert.Equal("x", r["b"]);
+        }
+
+        [Fact]
+        public void J2_CloneIsDeepAndSkipsTransient()
+        {
+            var g = NewGraph();
+            var c = Cloner.Clone(g);
+            Assert.NotSame(g, c);
+            Assert.NotSame(g.A, c.A);
+            Assert.NotSame(g.Nodes[0], c.Nodes[0]);
+            Assert.NotSame(g.Dict, c.Dict);
+            Assert.NotSame(g.Ints, c.Ints);
+            Assert.NotSame(g.Ext, c.Ext);
+            Assert.Equal((7, 2, "prop"), (c.A.Id, c.Nodes[1].Id, c.Name));
+            Assert.Equal(g.Dict, c.Dict);
+            Assert.Null(c.A.Scratch);
+        }
+
+        [Fact]
+        public void J4_InitializeRegistersOnce()
+        {
+            const string name = "com.garrarel.common.messaging.tuple.Tuple2";
+            AmfSerializationAssembly.Initialize();
+            Assert.Equal(typeof(Tuple2), TypeRegistry.GetTypeFromClassName(name));
+            // A type made here (so nobody else can register it) takes over Tuple2's name; a second
+            // Initialize must not register Tuple2 again.
+            var tb = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("AmfFake"), AssemblyBuilderAccess.Run)
+                .DefineDynamicModule("AmfFake").DefineType("FakeTuple2", TypeAttributes.Public);
+            tb.SetCustomAttribute(new CustomAttributeBuilder(typeof(RemoteClassAttribute).GetConstructor(Type.EmptyTypes),
+                new object[0], new[] { typeof(RemoteClassAttribute).GetField("alias") }, new object[] { name }));
+            var fake = tb.CreateType();
+            TypeRegistry.RegisterType(fake);
+            try
+            {
+                AmfSerializationAssembly.Initialize();
+                Assert.Equal(fake, TypeRegistry.GetTypeFromClassName(name));
+            }
+            finally { TypeRegistry.RegisterType(typeof(Tuple2)); }
+        }
+
+        [Fact]
+        public void ReferenceTablesStayAlignedWithTheWriter()
+        {
+            // Dates and byte arrays take object slots; externalizables take one trait slot per class;
+            // member names and values share the string table.
+            var node = new AmfNode { Id = 3 };
+            var bytes = new byte[] { 1 };
+            var graph = new object[] { DateTime.UnixEpoch, bytes, new AmfExt { Tag = "Id" }, new AmfExt { Tag = "t" }, node, new AmfNode { Id = 4 }, node, bytes, "Id" };
+            var r = RoundTrip<object[]>(graph);
+            Assert.Equal(DateTime.UnixEpoch, r[0]);
+            Assert.Same(r[1], r[7]);
+            Assert.Equal(("Id", "t"), (((AmfExt)r[2]).Tag, ((AmfExt)r[3]).Tag));
+            Assert.Same(r[4], r[6]);
+            Assert.Equal((3, 4), (((AmfNode)r[4]).Id, ((AmfNode)r[5]).Id));
+            Assert.Equal("Id", r[8]);
+        }
+
+        [Fact]
+        public void TraitsAreSentOnceAndReused()
+        {
+            var list = new List<AmfNode> { new AmfNode { Id = 1 }, new AmfNode { Id = 2, Next = new AmfNode { Id = 3 } } };
+            var bytes = AmfUtils.Serialize(list);
+            Assert.Equal(1, Count(bytes, "amf.test.Node"));
+            var r = (List<AmfNode>)AmfUtils.Deserialize(bytes);
+            Assert.Equal(new[] { 1, 2 }, r.Select(n => n.Id));
+            Assert.Equal(3, r[1].Next.Id);
+        }
+
+        [Theory]
+        [InlineData(0, 2)]
+        [InlineData(127, 2)]
+        [InlineData(128, 3)]
+        [InlineData(16384, 4)]
+        [InlineData(2097152, 5)]
+        [InlineData(268435455, 5)]
+        [InlineData(-1, 5)]
+        [InlineData(-268435456, 5)]
+        [InlineData(268435456, 9)]
+        [InlineData(-268435457, 9)]
+        [InlineData(int.MaxValue, 9)]
+        [InlineData(int.MinValue, 9)]
+        public void IntegersUse29BitsElseDouble(int value, int length)
+        {
+            var bytes = AmfUtils.Serialize(value);
+            Assert.Equal(length, bytes.Length);
+            var r = AmfUtils.Deserialize(bytes);
+            Assert.Equal(length == 9 ? typeof(double) : typeof(int), r.GetType());
+            Assert.Equal(value, Convert.ToInt32(r));
+        }
+
+        [Fact]
+        public void NumbersAndContainersAreConvertedToTheFieldType()
+        {
+            var map = new Dictionary<string, int> { { "k", 9 } };
+            var source = new ASObject("amf.test.Conv")
+            {
+                { "I", 3.0 }, { "L", 3e9 }, { "F", 2.5 }, { "D", 7 }, { "S", 5 }, { "N", 4 }, { "E", "Green" }, { "E2", 2 },
+                { "Names", new List<string> { "a", "b" } }, { "Fs", new object[] { 1, 2.5 } },
+                { "LFs", new List<float> { 1.5f } }, { "Map", map }, { "Map2", map },
+            };
+            var r = RoundTrip<AmfConv>(source);
+            Assert.Equal((3, 3000000000L, 2.5f, 7.0, (short)5, (int?)4), (r.I, r.L, r.F, r.D, r.S, r.N));
+            Assert.Equal((AmfColor.Green, AmfColor.Blue), (r.E, r.E2));
+            Assert.Equal(new[] { "a", "b" }, r.Names);
+            Assert.Equal(new[] { 1f, 2.5f }, r.Fs);
+            Assert.Equal(new[] { 1.5f }, r.LFs);
+            Assert.Equal(9L, r.Map["k"]);
+            Assert.Same(r.Map, r.Map2);
+        }
+    }
+}
