@@ -22,6 +22,7 @@ namespace Example
                 case "amf": return AmfCommand.Run(rest);
                 case "prefab": return PrefabCommand.Run(rest);
                 case "json": return JsonCommand.Run(rest);
+                case "rpc": return RpcCommand.Run(rest);
                 default:
                     Console.WriteLine("unknown command '{0}'", args[0]);
                     return 1;

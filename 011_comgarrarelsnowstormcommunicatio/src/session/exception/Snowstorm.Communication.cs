@@ -439,7 +439,7 @@ namespace com.garrarel.snowstorm.communication.session
                 }
 
                 // The callback runs on a thread-pool thread, so resultHandler is invoked there and
-                // not on the caller's thread. Only WebException is caught inside it.
+                // not on the caller's thread. Any exception is caught inside it and handed on.
                 request2.BeginGetResponse(result =>
                 {
                     try
@@ -470,6 +470,10 @@ namespace com.garrarel.snowstorm.communication.session
                     catch (WebException exception)
                     {
                         handleWebException(exception);
+                    }
+                    catch (Exception exception)
+                    {
+                        resultHandler(HttpStatusCode.OK, exception, null);
                     }
                 }, null);
             }

@@ -1,0 +1,23 @@
+using System;
+
+namespace com.garrarel.snowstorm.communication.application
+{
+	/// <summary>
+	/// The game's name and version, sent in both handshakes.
+	/// </summary>
+	public sealed class Application
+	{
+		public Application(string name, string version)
+		{
+			if (string.IsNullOrEmpty(name)) throw new ArgumentNullException("name");
+			if (string.IsNullOrEmpty(version)) throw new ArgumentNullException("version");
+
+			Name = name;
+			Version = version;
+		}
+
+		public string Name { get; private set; }
+
+		public string Version { get; private set; }
+	}
+}
