@@ -21,6 +21,9 @@ namespace Example
             {
                 case "amf": return AmfCommand.Run(rest);
                 case "prefab": return PrefabCommand.Run(rest);
+                case "commands": return CommandsCommand.Run(rest);
+                case "resources": return ResourcesCommand.Run(rest);
+                case "movieclip": return MovieClipCommand.Run(rest);
                 case "json": return JsonCommand.Run(rest);
                 case "rpc": return RpcCommand.Run(rest);
                 default:

@@ -4,6 +4,14 @@ using System.Collections.Generic;
 
 namespace BelmeZa
 {
+	//!< library of skeletons: one ArmatureData per skeleton, found by name
+	[System.Serializable]
+	public sealed class SkeletonData
+	{
+		public	ArmatureData[]	armatures;	//!< all skeletons in the library
+		public	IDictionary<string, byte>	lookup;	//!< skeleton name to index in armatures
+	}
+
 	//!< 大骨架样式，包括底层具体动画信息，如：序列帧，具体的时间
 	[System.Serializable]
 	public struct ArmatureData : ISerializationCallbackReceiver

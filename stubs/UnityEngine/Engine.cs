@@ -1,0 +1,433 @@
+// Stand-in for the engine's player loop. The host calls Engine.Step once per frame with the
+// frame's duration, as the engine would run a frame; the rest is what the engine does by itself:
+// waking components, running coroutines, cloning and destroying objects.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine
+{
+    public static class Engine
+    {
+        const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        static readonly List<GameObject> s_GameObjects = new List<GameObject>();
+        static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
+        static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
+        static readonly List<AsyncOperation> s_Operations = new List<AsyncOperation>();
+        static readonly List<Object> s_DestroyQueue = new List<Object>();
+        static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
+        static readonly HashSet<string> s_EngineState = new HashSet<string> { "m_GameObject", "m_Awoken", "m_Started", "m_Parent", "m_Children", "m_Components", "m_DontDestroyOnLoad", "m_Instance" };
+
+        internal static double s_Time;
+
+        /// <summary>
+        /// Runs one frame lasting aSeconds: Time advances (frameCount by one); pending scene loads
+        /// finish; Start runs on components not started yet, then Update on all; coroutines whose
+        /// wait is over resume; what Destroy was given is destroyed.
+        /// </summary>
+        public static void Step(float aSeconds)
+        {
+            Time.frameCount++;
+            Time.deltaTime = aSeconds;
+            s_Time += aSeconds;
+
+            foreach (var operation in s_Operations.ToArray())
+            {
+                s_Operations.Remove(operation);
+                operation.Complete();
+            }
+
+            var behaviours = s_Behaviours.ToArray();
+            foreach (var behaviour in behaviours)
+            {
+                if (Runs(behaviour) && !behaviour.m_Started)
+                {
+                    behaviour.m_Started = true;
+                    Call(behaviour, "Start");
+                }
+            }
+            foreach (var behaviour in behaviours)
+                if (Runs(behaviour) && behaviour.m_Started)
+                    Call(behaviour, "Update");
+
+            foreach (var coroutine in s_Coroutines.ToArray())
+                if (coroutine.IsReady)
+                    Advance(coroutine);
+
+            while (s_DestroyQueue.Count > 0)
+            {
+                var obj = s_DestroyQueue[0];
+                s_DestroyQueue.RemoveAt(0);
+                if (Object.IsAlive(obj))
+                    DestroyNow(obj);
+            }
+        }
+
+        static bool Runs(MonoBehaviour aBehaviour)
+        {
+            return Object.IsAlive(aBehaviour) && aBehaviour.m_Awoken && aBehaviour.m_Enabled && aBehaviour.gameObject.activeInHierarchy;
+        }
+
+        internal static void Register(GameObject aObject) { s_GameObjects.Add(aObject); }
+
+        internal static void Register(MonoBehaviour aBehaviour) { s_Behaviours.Add(aBehaviour); }
+
+        /// <summary>Runs the parameterless method of that name, private too, the most derived one.</summary>
+        internal static void Call(object aTarget, string aName)
+        {
+            // Out of play mode only [ExecuteInEditMode] behaviours get their callbacks.
+            if (aTarget is MonoBehaviour && !Application.isPlaying && !aTarget.GetType().IsDefined(typeof(ExecuteInEditMode), true))
+                return;
+            var method = FindMethod(aTarget.GetType(), aName, 0);
+            if (method == null)
+                return;
+            try
+            {
+                method.Invoke(aTarget, null);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException);
+            }
+        }
+
+        static MethodInfo FindMethod(Type aType, string aName, int aParameterCount)
+        {
+            var key = aType.AssemblyQualifiedName + "|" + aName + "|" + aParameterCount;
+            MethodInfo found;
+            if (s_Methods.TryGetValue(key, out found))
+                return found;
+            for (var type = aType; found == null && type != null && type.Assembly != typeof(Engine).Assembly; type = type.BaseType)
+                foreach (var method in type.GetMethods(Declared))
+                    if (method.Name == aName && method.GetParameters().Length == aParameterCount)
+                        found = method;
+            return s_Methods[key] = found;
+        }
+
+        internal static void Wake(MonoBehaviour aBehaviour)
+        {
+            if (!aBehaviour.m_Awoken)
+            {
+                aBehaviour.m_Awoken = true;
+                Call(aBehaviour, "Awake");
+            }
+            if (Object.IsAlive(aBehaviour) && aBehaviour.m_Enabled && aBehaviour.gameObject.activeInHierarchy)
+                Call(aBehaviour, "OnEnable");
+        }
+
+        /// <summary>An object and the children that follow it went on (wake them) or off.</summary>
+        internal static void ActivationChanged(GameObject aObject, bool aActive)
+        {
+            foreach (var component in aObject.m_Components.ToArray())
+            {
+                var behaviour = component as MonoBehaviour;
+                if (!Object.IsAlive(behaviour))
+                    continue;
+                if (aActive)
+                    Wake(behaviour);
+                else
+                {
+                    if (behaviour.m_Awoken && behaviour.m_Enabled)
+                        Call(behaviour, "OnDisable");
+                    StopCoroutines(behaviour);
+                }
+            }
+            foreach (var child in aObject.transform.m_Children.ToArray())
+                if (child.gameObject.m_ActiveSelf)
+                    ActivationChanged(child.gameObject, aActive);
+        }
+
+        // ---- coroutines ----
+
+        internal static Coroutine StartCoroutine(MonoBehaviour aOwner, IEnumerator aRoutine)
+        {
+            if (aRoutine == null)
+                throw new ArgumentNullException("routine");
+            if (!aOwner.gameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the game object '" + aOwner.name + "' is inactive!");
+                return null;
+            }
+            var coroutine = new Coroutine(aOwner, aRoutine);
+            s_Coroutines.Add(coroutine);
+            Advance(coroutine);
+            return coroutine;
+        }
+
+        internal static Coroutine StartCoroutine(MonoBehaviour aOwner, string aMethodName, object[] aArguments)
+        {
+            var method = FindMethod(aOwner.GetType(), aMethodName, aArguments.Length);
+            if (method == null || !typeof(IEnumerator).IsAssignableFrom(method.ReturnType))
+            {
+                Debug.LogError("Coroutine '" + aMethodName + "' couldn't be started!");
+                return null;
+            }
+            return StartCoroutine(aOwner, (IEnumerator)method.Invoke(aOwner, aArguments));
+        }
+
+        /// <summary>Runs a coroutine up to its next wait; one that yields a finished coroutine goes on at once.</summary>
+        static void Advance(Coroutine aCoroutine)
+        {
+            while (!aCoroutine.m_Done)
+            {
+                bool more;
+                try
+                {
+                    more = aCoroutine.m_Routine.MoveNext();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                    more = false;
+                }
+                if (aCoroutine.m_Done)
+                    return;
+                if (!more)
+                {
+                    Finish(aCoroutine);
+                    return;
+                }
+                var wait = aCoroutine.m_Routine.Current;
+                var inner = wait as Coroutine;
+                if (inner != null && inner.m_Done)
+                    continue;
+                aCoroutine.m_Wait = wait;
+                aCoroutine.m_Frame = Time.frameCount;
+                if (inner != null)
+                    inner.m_Waiters.Add(aCoroutine);
+                var seconds = wait as WaitForSeconds;
+                if (seconds != null)
+                    aCoroutine.m_Until = s_Time + seconds.m_Seconds;
+                return;
+            }
+        }
+
+        /// <summary>A coroutine ended: those waiting on it go on in the same frame.</summary>
+        static void Finish(Coroutine aCoroutine)
+        {
+            aCoroutine.m_Done = true;
+            s_Coroutines.Remove(aCoroutine);
+            foreach (var waiter in aCoroutine.m_Waiters)
+                Advance(waiter);
+        }
+
+        internal static void StopCoroutines(MonoBehaviour aOwner)
+        {
+            foreach (var coroutine in s_Coroutines.ToArray())
+            {
+                if (ReferenceEquals(coroutine.m_Owner, aOwner))
+                {
+                    coroutine.m_Done = true;
+                    s_Coroutines.Remove(coroutine);
+                }
+            }
+        }
+
+        internal static AsyncOperation StartOperation(Action aOnDone)
+        {
+            var operation = new AsyncOperation(aOnDone);
+            s_Operations.Add(operation);
+            return operation;
+        }
+
+        /// <summary>Loading a scene destroys every root object not kept by DontDestroyOnLoad.</summary>
+        internal static void UnloadScene()
+        {
+            foreach (var obj in s_GameObjects.ToArray())
+                if (Object.IsAlive(obj) && (object)obj.transform.m_Parent == null && !obj.m_DontDestroyOnLoad)
+                    DestroyNow(obj);
+        }
+
+        // ---- destroying ----
+
+        internal static void QueueDestroy(Object aObject)
+        {
+            if (!s_DestroyQueue.Contains(aObject))
+                s_DestroyQueue.Add(aObject);
+        }
+
+        internal static void DestroyNow(Object aObject)
+        {
+            var go = aObject as GameObject;
+            if (go != null)
+            {
+                if (go.activeInHierarchy)
+                    ActivationChanged(go, false);
+                go.m_ActiveSelf = false;
+                foreach (var child in go.transform.m_Children.ToArray())
+                    DestroyNow(child.gameObject);
+                foreach (var part in go.m_Components.ToArray())
+                    if (!(part is Transform))
+                        DestroyComponent(part);
+                var parent = go.transform.m_Parent;
+                if ((object)parent != null)
+                    parent.m_Children.Remove(go.transform);
+                go.transform.m_Destroyed = true;
+                go.m_Destroyed = true;
+                s_GameObjects.Remove(go);
+                return;
+            }
+            var component = aObject as Component;
+            if (component is Transform)
+                Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
+            else if (component != null)
+                DestroyComponent(component);
+            else
+            {
+                if (aObject is ScriptableObject)
+                {
+                    Call(aObject, "OnDisable");
+                    Call(aObject, "OnDestroy");
+                }
+                aObject.m_Destroyed = true;
+            }
+        }
+
+        static void DestroyComponent(Component aComponent)
+        {
+            var behaviour = aComponent as MonoBehaviour;
+            if (behaviour != null)
+            {
+                if (behaviour.m_Awoken && behaviour.m_Enabled && behaviour.gameObject.activeInHierarchy)
+                    Call(behaviour, "OnDisable");
+                StopCoroutines(behaviour);
+                if (behaviour.m_Awoken)
+                    Call(behaviour, "OnDestroy");
+                s_Behaviours.Remove(behaviour);
+            }
+            aComponent.gameObject.m_Components.Remove(aComponent);
+            aComponent.m_Destroyed = true;
+        }
+
+        // ---- cloning ----
+
+        /// <summary>
+        /// Instantiate: a GameObject is copied with its components and children, a component with
+        /// its GameObject, another object alone. As the engine's serializer does, an object's public
+        /// and [SerializeField] fields are copied (lists, arrays and [Serializable] classes as
+        /// copies), references into the copied objects point to the copies, and the serialization
+        /// callbacks run. The copy wakes when it is active.
+        /// </summary>
+        internal static Object Clone(Object aOriginal)
+        {
+            var map = new Dictionary<Object, Object>();
+            var component = aOriginal as Component;
+            var go = component != null ? component.gameObject : aOriginal as GameObject;
+            Object root;
+            if (go != null)
+                root = CloneTree(go, map);
+            else
+                map[aOriginal] = root = (Object)Activator.CreateInstance(aOriginal.GetType(), true);
+            foreach (var pair in map)
+            {
+                var receiver = pair.Key as ISerializationCallbackReceiver;
+                if (receiver != null)
+                    receiver.OnBeforeSerialize();
+                CopyFields(pair.Key, pair.Value, map, false, 0);
+                pair.Value.hideFlags = pair.Key.hideFlags;
+            }
+            root.name = (go ?? aOriginal).name + "(Clone)";
+            foreach (var copy in map.Values)
+            {
+                var receiver = copy as ISerializationCallbackReceiver;
+                if (receiver != null)
+                    receiver.OnAfterDeserialize();
+            }
+            var rootObject = root as GameObject;
+            if (rootObject != null && rootObject.activeInHierarchy)
+                ActivationChanged(rootObject, true);
+            else if (root is ScriptableObject)
+            {
+                Call(root, "Awake");
+                Call(root, "OnEnable");
+            }
+            return component != null ? map[component] : root;
+        }
+
+        static GameObject CloneTree(GameObject aSource, Dictionary<Object, Object> aMap)
+        {
+            var copy = new GameObject(aSource.name);
+            aMap[aSource] = copy;
+            aMap[aSource.transform] = copy.transform;
+            foreach (var component in aSource.m_Components)
+            {
+                if (component is Transform || !Object.IsAlive(component))
+                    continue;
+                var clone = (Component)Activator.CreateInstance(component.GetType(), true);
+                clone.m_GameObject = copy;
+                copy.m_Components.Add(clone);
+                aMap[component] = clone;
+                if (clone is MonoBehaviour)
+                    Register((MonoBehaviour)clone);
+            }
+            foreach (var child in aSource.transform.m_Children)
+            {
+                var childCopy = CloneTree(child.gameObject, aMap);
+                childCopy.transform.m_Parent = copy.transform;
+                copy.transform.m_Children.Add(childCopy.transform);
+            }
+            return copy;
+        }
+
+        static void CopyFields(object aSource, object aCopy, Dictionary<Object, Object> aMap, bool aAllFields, int aDepth)
+        {
+            for (var type = aSource.GetType(); type != typeof(Object) && type != typeof(object); type = type.BaseType)
+            {
+                bool engine = type.Assembly == typeof(Engine).Assembly;
+                foreach (var field in type.GetFields(Declared))
+                {
+                    bool serialized = (field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && !field.IsDefined(typeof(NonSerializedAttribute), false)
+                        && !field.IsInitOnly && !typeof(Delegate).IsAssignableFrom(field.FieldType);
+                    if (engine ? !s_EngineState.Contains(field.Name) : aAllFields || serialized)
+                        field.SetValue(aCopy, Copy(field.GetValue(aSource), aMap, aDepth));
+                }
+            }
+        }
+
+        /// <summary>Nested [Serializable] objects are copied 10 levels deep, as the engine does; deeper ones are shared.</summary>
+        static object Copy(object aValue, Dictionary<Object, Object> aMap, int aDepth)
+        {
+            if (aValue == null)
+                return null;
+            var obj = aValue as Object;
+            if (obj != null)
+            {
+                Object copy;
+                return aMap.TryGetValue(obj, out copy) ? copy : obj;
+            }
+            var type = aValue.GetType();
+            if (type.IsArray)
+            {
+                var array = (Array)((Array)aValue).Clone();
+                if (!type.GetElementType().IsValueType)
+                    for (int i = 0; i < array.Length; i++)
+                        array.SetValue(Copy(array.GetValue(i), aMap, aDepth), i);
+                return array;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var list = (IList)Activator.CreateInstance(type, aValue);
+                if (!type.GetGenericArguments()[0].IsValueType)
+                    for (int i = 0; i < list.Count; i++)
+                        list[i] = Copy(list[i], aMap, aDepth);
+                return list;
+            }
+            if (aDepth < 10 && type.IsClass && type.Assembly != typeof(object).Assembly && type.IsDefined(typeof(SerializableAttribute), false))
+            {
+                var receiver = aValue as ISerializationCallbackReceiver;
+                if (receiver != null)
+                    receiver.OnBeforeSerialize();
+                var copy = RuntimeHelpers.GetUninitializedObject(type);
+                CopyFields(aValue, copy, aMap, true, aDepth + 1);
+                receiver = copy as ISerializationCallbackReceiver;
+                if (receiver != null)
+                    receiver.OnAfterDeserialize();
+                return copy;
+            }
+            return aValue;
+        }
+    }
+}

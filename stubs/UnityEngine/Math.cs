@@ -1,0 +1,210 @@
+// Stand-in for the engine's math types: Mathf, vectors, Quaternion, Color, Matrix4x4 and Bounds,
+// with the engine's conventions (== on vectors and colours is approximate, angles in degrees).
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    public static class Mathf
+    {
+        public const float PI = (float)Math.PI;
+
+        public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
+
+        public static float Sin(float f) { return (float)Math.Sin(f); }
+
+        public static float Cos(float f) { return (float)Math.Cos(f); }
+
+        /// <summary>Halves go to the even number, as the engine rounds.</summary>
+        public static float Round(float f) { return (float)Math.Round(f); }
+
+        public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
+
+        internal const float Epsilon = 9.99999944E-11f;
+
+        internal static string Format(params float[] aValues)
+        {
+            var parts = new string[aValues.Length];
+            for (int i = 0; i < aValues.Length; i++)
+                parts[i] = aValues[i].ToString("F2", CultureInfo.InvariantCulture);
+            return "(" + string.Join(", ", parts) + ")";
+        }
+    }
+
+    public struct Vector2
+    {
+        public float x, y;
+
+        public Vector2(float x, float y) { this.x = x; this.y = y; }
+
+        public override string ToString() { return Mathf.Format(x, y); }
+    }
+
+    public struct Vector3
+    {
+        public float x, y, z;
+
+        public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+
+        public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
+
+        public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
+
+        /// <summary>Component-wise; a zero divisor gives zero.</summary>
+        internal static Vector3 Divide(Vector3 a, Vector3 b)
+        {
+            return new Vector3(b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z);
+        }
+
+        public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
+
+        public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
+
+        public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
+
+        public static bool operator ==(Vector3 a, Vector3 b)
+        {
+            var d = a - b;
+            return d.x * d.x + d.y * d.y + d.z * d.z < Mathf.Epsilon;
+        }
+
+        public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
+
+        public override bool Equals(object other) { return other is Vector3 && this == (Vector3)other; }
+
+        public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
+
+        public override string ToString() { return Mathf.Format(x, y, z); }
+    }
+
+    public struct Vector4
+    {
+        public float x, y, z, w;
+
+        public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+
+        public static Vector4 operator -(Vector4 a, Vector4 b) { return new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w); }
+
+        public static bool operator ==(Vector4 a, Vector4 b)
+        {
+            var d = a - b;
+            return d.x * d.x + d.y * d.y + d.z * d.z + d.w * d.w < Mathf.Epsilon;
+        }
+
+        public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
+
+        public override bool Equals(object other) { return other is Vector4 && this == (Vector4)other; }
+
+        public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
+
+        public override string ToString() { return Mathf.Format(x, y, z, w); }
+    }
+
+    public struct Color
+    {
+        public float r, g, b, a;
+
+        public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+
+        public static Color operator +(Color x, Color y) { return new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a); }
+
+        public static Color operator -(Color x, Color y) { return new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a); }
+
+        public static bool operator ==(Color x, Color y) { return new Vector4(x.r, x.g, x.b, x.a) == new Vector4(y.r, y.g, y.b, y.a); }
+
+        public static bool operator !=(Color x, Color y) { return !(x == y); }
+
+        public override bool Equals(object other) { return other is Color && this == (Color)other; }
+
+        public override int GetHashCode() { return new Vector4(r, g, b, a).GetHashCode(); }
+
+        public override string ToString() { return "RGBA" + Mathf.Format(r, g, b, a); }
+    }
+
+    public struct Quaternion
+    {
+        public float x, y, z, w;
+
+        public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+
+        public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
+
+        /// <summary>A rotation of angle degrees about axis.</summary>
+        public static Quaternion AngleAxis(float angle, Vector3 axis)
+        {
+            double length = Math.Sqrt(axis.x * axis.x + axis.y * axis.y + axis.z * axis.z);
+            if (length == 0)
+                return identity;
+            double half = angle * Math.PI / 360.0, s = Math.Sin(half) / length;
+            return new Quaternion((float)(axis.x * s), (float)(axis.y * s), (float)(axis.z * s), (float)Math.Cos(half));
+        }
+
+        public static Quaternion Inverse(Quaternion q)
+        {
+            float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
+            return n == 0 ? q : new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
+        }
+
+        public static Quaternion operator *(Quaternion a, Quaternion b)
+        {
+            return new Quaternion(
+                a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
+                a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
+                a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
+                a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
+        }
+
+        public static Vector3 operator *(Quaternion q, Vector3 v)
+        {
+            // v + 2w(u x v) + 2u x (u x v), u the vector part
+            float cx = q.y * v.z - q.z * v.y, cy = q.z * v.x - q.x * v.z, cz = q.x * v.y - q.y * v.x;
+            return new Vector3(
+                v.x + 2f * (q.w * cx + q.y * cz - q.z * cy),
+                v.y + 2f * (q.w * cy + q.z * cx - q.x * cz),
+                v.z + 2f * (q.w * cz + q.x * cy - q.y * cx));
+        }
+
+        /// <summary>Equal when the two rotations are (almost) the same.</summary>
+        public static bool operator ==(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w > 0.999999f; }
+
+        public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
+
+        public override bool Equals(object other) { return other is Quaternion && this == (Quaternion)other; }
+
+        public override int GetHashCode() { return new Vector4(x, y, z, w).GetHashCode(); }
+
+        public override string ToString() { return Mathf.Format(x, y, z, w); }
+    }
+
+    public struct Matrix4x4
+    {
+        public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
+
+        /// <summary>Translation, then rotation, then scale: p' = pos + q * (s * p).</summary>
+        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+        {
+            var x = q * new Vector3(s.x, 0f, 0f);
+            var y = q * new Vector3(0f, s.y, 0f);
+            var z = q * new Vector3(0f, 0f, s.z);
+            return new Matrix4x4
+            {
+                m00 = x.x, m01 = y.x, m02 = z.x, m03 = pos.x,
+                m10 = x.y, m11 = y.y, m12 = z.y, m13 = pos.y,
+                m20 = x.z, m21 = y.z, m22 = z.z, m23 = pos.z,
+                m33 = 1f,
+            };
+        }
+    }
+
+    public struct Bounds
+    {
+        public Vector3 center;
+        public Vector3 extents;
+
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            this.center = center;
+            extents = size * 0.5f;
+        }
+    }
+}
