@@ -22,6 +22,7 @@ namespace Example
                 case "amf": return AmfCommand.Run(rest);
                 case "prefab": return PrefabCommand.Run(rest);
                 case "commands": return CommandsCommand.Run(rest);
+                case "quality": return QualityCommand.Run(rest);
                 case "resources": return ResourcesCommand.Run(rest);
                 case "movieclip": return MovieClipCommand.Run(rest);
                 case "json": return JsonCommand.Run(rest);

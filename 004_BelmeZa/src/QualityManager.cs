@@ -239,8 +239,8 @@ namespace BelmeZa
             float timeToProcess = 0.0f;
             Action<float> updateTimeProcess = (aTime) => timeToProcess = aTime;
 
-            // The tester is loaded once and kept for later calibrations.
-            if(m_CurrentTester == null)
+            // The tester is loaded once and kept for later calibrations, until Dispose destroys it.
+            if(m_CurrentTester as UnityEngine.Object == null)
             {
                 yield return m_QualityTestItem.Load();
 
@@ -385,7 +385,7 @@ namespace BelmeZa
             // Force the fps saturation value (the start is minimum instantiation)
             m_FpsSaturationResult = 0;
 
-            if (m_CurrentSaturator == null)
+            if (m_CurrentSaturator == null || m_CurrentSaturator is UnityEngine.Object && m_CurrentSaturator as UnityEngine.Object == null)
             {
                 // Load the context (it will be survive for test)
                 if (RData.IsNullOrEmpty(m_FPSSaturatorContext) == false)

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+namespace BelmeZa
+{
+    /// <summary>
+    /// Base of the BelmeZa components. Subclasses that need their own OnDestroy hide this one and
+    /// call it first.
+    /// </summary>
+    public class UnityBehaviour : MonoBehaviour
+    {
+        /// <summary>
+        /// Coroutines started on this component end with it.
+        /// </summary>
+        protected void OnDestroy()
+        {
+            StopAllCoroutines();
+        }
+    }
+}
