@@ -27,6 +27,20 @@ namespace Client.Tests
         [ExceptionHandler("other")] private void OnOtherError(RequestTask task, UserException e) => Heard.Add("other " + e.GetType().Name);
     }
 
+    public class FoldProvider : BaseRPCProvider
+    {
+        public readonly List<int> Heard = new List<int>();
+
+        public FoldProvider() { AddRequestCompressionMethod("sum", (queued, next) => new List<object> { (int)queued[0] + (int)next[0] }); }
+
+        public void Call(string procedure, int value) => RPC(RequestInfo.OfflineAllowed(procedure, value));
+
+        [Response("sum")] private void OnSum(int total) => Heard.Add(total);
+        [Response("echo")] private void OnEcho(int value) => Heard.Add(-value);
+        [Notification("sum")] private void OnSumNotification(int total) { }
+        [Notification("echo")] private void OnEchoNotification(int value) { }
+    }
+
     [Collection("network")]
     public class RpcTests
     {
@@ -54,6 +68,26 @@ namespace Client.Tests
                 Assert.True(Net.Pump(f.Driver, () => Provider.Heard.Count == 4));
                 Assert.Equal(new[] { "UnhandledOfflineRequestException", "response 2b", "notification 2b", "other UserException" }, Provider.Heard);
                 Assert.Equal(Thread.CurrentThread.ManagedThreadId, Provider.ThreadId);
+            }
+        }
+
+        [Fact]
+        public void CompressionMethodFoldsOnlyItsOwnProcedureWhileQueued()
+        {
+            var provider = new FoldProvider();
+            Manager.Router.Register(provider);
+            using (var f = new Net())
+            {
+                Manager.SetChannel(f.Channel);
+                provider.Call("sum", 1);
+                provider.Call("sum", 2);
+                provider.Call("echo", 3);
+                provider.Call("echo", 4);
+                Assert.Equal(3, Manager.RPCRequestQueue.Count);
+
+                Assert.Null(f.Connect());
+                Assert.True(Net.Pump(f.Driver, () => provider.Heard.Count == 3));
+                Assert.Equal(new[] { 3, -3, -4 }, provider.Heard);
             }
         }
 
