@@ -233,11 +233,12 @@ namespace UnityEngine
             return operation;
         }
 
-        /// <summary>Loading a scene destroys every root object not kept by DontDestroyOnLoad.</summary>
+        /// <summary>Loading a scene destroys every root object not kept by DontDestroyOnLoad or by the DontSave flags.</summary>
         internal static void UnloadScene()
         {
+            const HideFlags dontSave = (HideFlags)52; // DontSaveInEditor | DontSaveInBuild | DontUnloadUnusedAsset
             foreach (var obj in s_GameObjects.ToArray())
-                if (Object.IsAlive(obj) && (object)obj.transform.m_Parent == null && !obj.m_DontDestroyOnLoad)
+                if (Object.IsAlive(obj) && (object)obj.transform.m_Parent == null && !obj.m_DontDestroyOnLoad && (obj.hideFlags & dontSave) != dontSave)
                     DestroyNow(obj);
         }
 

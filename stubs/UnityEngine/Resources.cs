@@ -57,7 +57,7 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>
         /// In the next frame step the scene replaces the current one: root objects not kept by
-        /// DontDestroyOnLoad are destroyed, and the operation is done.
+        /// DontDestroyOnLoad or by the DontSave flags are destroyed, and the operation is done.
         /// </summary>
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
