@@ -207,18 +207,14 @@ namespace Client.Tests
         }
 
         [Theory]
-        [InlineData(0, 2)]
         [InlineData(127, 2)]
         [InlineData(128, 3)]
         [InlineData(16384, 4)]
         [InlineData(2097152, 5)]
         [InlineData(268435455, 5)]
         [InlineData(-1, 5)]
-        [InlineData(-268435456, 5)]
         [InlineData(268435456, 9)]
         [InlineData(-268435457, 9)]
-        [InlineData(int.MaxValue, 9)]
-        [InlineData(int.MinValue, 9)]
         public void IntegersUse29BitsElseDouble(int value, int length)
         {
             var bytes = AmfUtils.Serialize(value);

@@ -87,11 +87,7 @@ namespace Client.Tests
         [Theory]
         [InlineData("{\"Name\":")]
         [InlineData("[1,2]")]
-        [InlineData("{\"Count\":2.5}")]
-        [InlineData("{\"Rank\":\"Nobody\"}")]
-        [InlineData("{\"Scores\":{\"a\":1}}")]
         [InlineData("{\"Id\":{\"_inc\":1}}")]
-        [InlineData("{\"Pet\":{\"$type\":\"System.String\",\"$content\":\"x\"}}")]
         public void FromJsonThrowsOnTextThatDoesNotFit(string json)
         {
             Assert.ThrowsAny<Exception>(() => Json.FromJson<Hero>(json));

@@ -24,8 +24,6 @@ namespace UnityEngine
 
         public Transform transform { get { return (Transform)m_Components[0]; } }
 
-        public bool activeSelf { get { return m_ActiveSelf; } }
-
         public bool activeInHierarchy
         {
             get

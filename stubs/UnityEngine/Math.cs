@@ -62,18 +62,6 @@ namespace UnityEngine
 
         public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 
-        public static bool operator ==(Vector3 a, Vector3 b)
-        {
-            var d = a - b;
-            return d.x * d.x + d.y * d.y + d.z * d.z < Mathf.Epsilon;
-        }
-
-        public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
-
-        public override bool Equals(object other) { return other is Vector3 && this == (Vector3)other; }
-
-        public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
-
         public override string ToString() { return Mathf.Format(x, y, z); }
     }
 
@@ -164,15 +152,6 @@ namespace UnityEngine
                 v.z + 2f * (q.w * cz + q.x * cy - q.y * cx));
         }
 
-        /// <summary>Equal when the two rotations are (almost) the same.</summary>
-        public static bool operator ==(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w > 0.999999f; }
-
-        public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
-
-        public override bool Equals(object other) { return other is Quaternion && this == (Quaternion)other; }
-
-        public override int GetHashCode() { return new Vector4(x, y, z, w).GetHashCode(); }
-
         public override string ToString() { return Mathf.Format(x, y, z, w); }
     }
 
@@ -200,11 +179,5 @@ namespace UnityEngine
     {
         public Vector3 center;
         public Vector3 extents;
-
-        public Bounds(Vector3 center, Vector3 size)
-        {
-            this.center = center;
-            extents = size * 0.5f;
-        }
     }
 }

@@ -23,8 +23,6 @@ namespace UnityEngine
 
         internal virtual void SetName(string aName) { m_Name = aName; }
 
-        internal Object ShallowClone() { return (Object)MemberwiseClone(); }
-
         internal static bool IsAlive(Object aObject) { return (object)aObject != null && !aObject.m_Destroyed; }
 
         /// <summary>

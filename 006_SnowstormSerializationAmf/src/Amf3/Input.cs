@@ -25,7 +25,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
         // The wire marker behind the last tag readDataType returned (0x02/0x03 tell the boolean).
         private byte lastMarker;
         private readonly List<string> stringReferences = new List<string>();
-        private readonly List<ClassReference> classReferences = new List<ClassReference>();
+        private readonly ClassReferenceStorage classReferences = new ClassReferenceStorage();
         // Vectors get no deserializer from Deserializer, so their elements go through this one.
         private readonly Deserializer vectorDeserializer = new Deserializer();
         // Containers already converted to a field's type, so a shared one stays shared.
@@ -235,16 +235,14 @@ namespace Snowstorm.Serialization.Amf.Amf3
             ClassReference cr;
             if ((header & 2) == 0)
             {
-                cr = classReferences[header >> 2];
+                cr = classReferences.getClassReference((short)(header >> 2));
             }
             else if ((header & 4) != 0)
             {
                 string extName = getString();
                 // Output gives each externalizable class one slot, the first time it is written.
-                if (!classReferences.Exists(c => c.className == extName && c.attributeNames.Count == 0))
-                {
-                    classReferences.Add(new ClassReference(extName, 1, new List<string>()));
-                }
+                var extRef = new ClassReference(extName, 1, new List<string>());
+                if (!classReferences.hasClassReference(extRef)) classReferences.storeClassReference(extRef);
                 Type extType = TypeRegistry.GetTypeFromClassName(extName);
                 if (extType == null || !typeof(IExternalizable).IsAssignableFrom(extType))
                 {
@@ -263,7 +261,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
                 {
                     cr.attributeNames.Add(getString());
                 }
-                classReferences.Add(cr);
+                classReferences.storeClassReference(cr);
             }
 
             Type type = TypeRegistry.GetTypeFromClassName(cr.className);
