@@ -3,6 +3,7 @@ using System.Collections;
 using allalor.common.typeregistry;
 using BelmeZa;
 using BelmeZa.Core;
+using Snowstorm.IglooUtils;
 using Snowstorm.IglooUtils.Resources;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -47,7 +48,7 @@ namespace Example
             });
             Resources.Add(IglooPath.RDATA_CONFIG, config);
             TypeRegistry.RegisterAssembly(typeof(Resources).Assembly);
-            TypeRegistry.RegisterAssembly(typeof(RData).Assembly);
+            IglooUtilsAssembly.Initialize();
             Console.WriteLine("engine resources: '{0}'; RData config at '{1}': guid-1 -> path '{2}', name '{3}'",
                 assetPath, IglooPath.RDATA_CONFIG, folder, name);
 

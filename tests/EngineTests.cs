@@ -7,6 +7,7 @@ using allalor.common.typeregistry;
 using BelmeZa;
 using BelmeZa.Core;
 using OptimizedSerialization;
+using Snowstorm.IglooUtils;
 using Snowstorm.IglooUtils.Resources;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -228,7 +229,7 @@ namespace Client.Tests
         public void TheLoadingWrapperGoesThroughRDataAndData()
         {
             TypeRegistry.RegisterAssembly(typeof(Resources).Assembly);
-            TypeRegistry.RegisterAssembly(typeof(RData).Assembly);
+            IglooUtilsAssembly.Initialize();
 
             Assert.Same(Tree, IglooResourceLoadingWrapper.Load<GameObject>(TreeFolder + "/Tree"));
             Assert.Null(IglooResourceLoadingWrapper.Load<Mesh>(TreeFolder + "/Tree"));
