@@ -28,7 +28,7 @@ namespace Example
 
         public static int Run(string[] args)
         {
-            if(args.Length == 0 || args[0].Contains("/"))
+            if(args.Length == 0 || args[0].Contains("/") || args.Any(a => a.Contains("=") && !int.TryParse(a.Split('=')[1], out _)))
             {
                 Console.WriteLine("usage: prefab Root[=hp] [Parent/Child[=hp] ...]");
                 return 1;
