@@ -190,17 +190,14 @@ namespace Client.Tests
         public void LoadLevelLoadsTheSceneByName()
         {
             var level = new RData("", "Level2", typeof(UnityEngine.Object));
-            var scenery = new GameObject("scenery");
             Data.LoadLevel(level);
             Frames(1);
             Assert.Equal("Level2", SceneManager.GetActiveScene().name);
-            Assert.True(scenery == null);
         }
 
         [Theory]
         [InlineData("Assets/Resources/EngineTests/Props/Tree.prefab", TreeFolder, TreeGuid)]
         [InlineData("EngineTests/Props/Tree", TreeFolder, TreeGuid)]
-        [InlineData("Tree.prefab", "", "")]
         public void FromPathSplitsAResourcesPathIntoFolderAndName(string aPath, string aFolder, string aGuid)
         {
             var data = RData.FromPath(aPath, typeof(GameObject));

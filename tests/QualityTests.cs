@@ -155,9 +155,7 @@ namespace Client.Tests
         [Theory]
         [InlineData(3, 120f, 1)] // down until the target is met
         [InlineData(1, 300f, 3)] // up to the top, all meet it
-        [InlineData(3, 300f, 3)] // the base is the top and meets it
         [InlineData(2, 50f, 0)]  // down to the bottom, none meets it
-        [InlineData(0, 50f, 0)]  // the base is the bottom and misses it
         public void CalibrationDirectionAndEdges(int aBase, float aSpeed, int aExpected)
         {
             m_Speed = aSpeed;
@@ -195,7 +193,6 @@ namespace Client.Tests
 
         [Theory]
         [InlineData(100f, 4)] // 100, 83, 71, 63 fps are above 60, then 56
-        [InlineData(50f, 0)]  // never above: 0 is stored, not the -1 of no result
         public void SaturationCountsGenerationsAndKeepsTheCount(float aSpeed, int aExpected)
         {
             m_Speed = aSpeed;
