@@ -1,4 +1,4 @@
-// Stand-in for the MovieClip renderer: it keeps the skeletons (id, selection, playing state),
+// Stand-in for the MovieClip renderer: it keeps the skeletons (id, animations, playing state),
 // advances their time and stops an animation after its duration. It draws nothing.
 using System.Collections.Generic;
 using UnityEngine;
@@ -27,7 +27,6 @@ namespace BelmeZa
 		class Skeleton
 		{
 			public	RuntimeMovieClip	mc;
-			public	SkeletonInfo		info;
 			public	AnimData[]			anims;
 			public	bool				enabled = true;
 			public	float				time;
@@ -47,10 +46,6 @@ namespace BelmeZa
 		public void CreateSkeleton (RuntimeMovieClip mc, MovieClipLibrary library, byte skelId, byte skinId, int featMask, Mesh mesh, MeshRenderer renderer)
 		{
 			var s = new Skeleton { mc = mc, anims = library.skeletons.armatures[skelId].anims };
-			s.info.dataId	= skelId;
-			s.info.skinId	= skinId;
-			s.info.animId	= MovieClip.invalidDataId;
-			s.info.featMask	= featMask;
 
 			// one sub-mesh drawn with one material
 			mesh.subMeshCount = 1;
@@ -106,7 +101,6 @@ namespace BelmeZa
 			var anim = s.anims[animId];
 			int loops = aPlayTimes < 0 ? anim.playTimes : aPlayTimes;
 
-			s.info.animId	= animId;
 			s.time			= aPosition;
 			s.end			= loops == 0 ? -1f : loops * (float)anim.duration / anim.frameRate;
 			s.mc.isPlaying	= true;

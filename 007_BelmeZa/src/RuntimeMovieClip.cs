@@ -10,12 +10,10 @@ namespace BelmeZa
 		public	int		shaderId;									//!< MovieClipSystem.InitShaders result
 		public	float	timeScale = 1f;
 		public	bool	isPlaying { get; internal set; }			//!< set by MovieClipSystem
-		public	MovieClipAsset asset { get; private set; }
 
 		//!< builds the skeleton of the MovieClip's selection; plays it at once when startPlaying is set
 		public void Init (MovieClipAsset aAsset, MovieClip aMovieClip)
 		{
-			asset		= aAsset;
 			timeScale	= aMovieClip.timeScale;
 
 			var sys		= SmartSingleton<MovieClipSystem>.instance;

@@ -1,6 +1,5 @@
 // Stand-in for the engine's attributes and serialization callback: markers the editor and the
-// serializer read; the stand-in's Instantiate honours SerializeField, ISerializationCallbackReceiver
-// and, out of play mode, ExecuteInEditMode.
+// serializer read; the stand-in honours, out of play mode, ExecuteInEditMode.
 using System;
 
 namespace UnityEngine

@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -233,12 +232,11 @@ namespace UnityEngine
             return operation;
         }
 
-        /// <summary>Loading a scene destroys every root object not kept by DontDestroyOnLoad or by the DontSave flags.</summary>
+        /// <summary>Loading a scene destroys every root object not kept by DontDestroyOnLoad.</summary>
         internal static void UnloadScene()
         {
-            const HideFlags dontSave = (HideFlags)52; // DontSaveInEditor | DontSaveInBuild | DontUnloadUnusedAsset
             foreach (var obj in s_GameObjects.ToArray())
-                if (Object.IsAlive(obj) && (object)obj.transform.m_Parent == null && !obj.m_DontDestroyOnLoad && (obj.hideFlags & dontSave) != dontSave)
+                if (Object.IsAlive(obj) && (object)obj.transform.m_Parent == null && !obj.m_DontDestroyOnLoad)
                     DestroyNow(obj);
         }
 
@@ -277,14 +275,7 @@ namespace UnityEngine
             else if (component != null)
                 DestroyComponent(component);
             else
-            {
-                if (aObject is ScriptableObject)
-                {
-                    Call(aObject, "OnDisable");
-                    Call(aObject, "OnDestroy");
-                }
                 aObject.m_Destroyed = true;
-            }
         }
 
         static void DestroyComponent(Component aComponent)
@@ -306,17 +297,14 @@ namespace UnityEngine
         // ---- cloning ----
 
         /// <summary>
-        /// Instantiate: a GameObject is copied with its components and children, a component with
-        /// its GameObject, another object alone. As the engine's serializer does, an object's public
-        /// and [SerializeField] fields are copied (lists, arrays and [Serializable] classes as
-        /// copies), references into the copied objects point to the copies, and the serialization
-        /// callbacks run. The copy wakes when it is active.
+        /// Instantiate: a GameObject is copied with its components and children, another object
+        /// alone. The engine's own fields are copied (lists and arrays as copies), references into
+        /// the copied objects point to the copies. The copy wakes when it is active.
         /// </summary>
         internal static Object Clone(Object aOriginal)
         {
             var map = new Dictionary<Object, Object>();
-            var component = aOriginal as Component;
-            var go = component != null ? component.gameObject : aOriginal as GameObject;
+            var go = aOriginal as GameObject;
             Object root;
             if (go != null)
                 root = CloneTree(go, map);
@@ -324,28 +312,13 @@ namespace UnityEngine
                 map[aOriginal] = root = (Object)Activator.CreateInstance(aOriginal.GetType(), true);
             foreach (var pair in map)
             {
-                var receiver = pair.Key as ISerializationCallbackReceiver;
-                if (receiver != null)
-                    receiver.OnBeforeSerialize();
-                CopyFields(pair.Key, pair.Value, map, false, 0);
+                CopyFields(pair.Key, pair.Value, map);
                 pair.Value.hideFlags = pair.Key.hideFlags;
             }
-            root.name = (go ?? aOriginal).name + "(Clone)";
-            foreach (var copy in map.Values)
-            {
-                var receiver = copy as ISerializationCallbackReceiver;
-                if (receiver != null)
-                    receiver.OnAfterDeserialize();
-            }
-            var rootObject = root as GameObject;
-            if (rootObject != null && rootObject.activeInHierarchy)
-                ActivationChanged(rootObject, true);
-            else if (root is ScriptableObject)
-            {
-                Call(root, "Awake");
-                Call(root, "OnEnable");
-            }
-            return component != null ? map[component] : root;
+            root.name = aOriginal.name + "(Clone)";
+            if (go != null && go.activeInHierarchy)
+                ActivationChanged((GameObject)root, true);
+            return root;
         }
 
         static GameObject CloneTree(GameObject aSource, Dictionary<Object, Object> aMap)
@@ -373,23 +346,16 @@ namespace UnityEngine
             return copy;
         }
 
-        static void CopyFields(object aSource, object aCopy, Dictionary<Object, Object> aMap, bool aAllFields, int aDepth)
+        static void CopyFields(object aSource, object aCopy, Dictionary<Object, Object> aMap)
         {
             for (var type = aSource.GetType(); type != typeof(Object) && type != typeof(object); type = type.BaseType)
-            {
-                bool engine = type.Assembly == typeof(Engine).Assembly;
-                foreach (var field in type.GetFields(Declared))
-                {
-                    bool serialized = (field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && !field.IsDefined(typeof(NonSerializedAttribute), false)
-                        && !field.IsInitOnly && !typeof(Delegate).IsAssignableFrom(field.FieldType);
-                    if (engine ? !s_EngineState.Contains(field.Name) : aAllFields || serialized)
-                        field.SetValue(aCopy, Copy(field.GetValue(aSource), aMap, aDepth));
-                }
-            }
+                if (type.Assembly == typeof(Engine).Assembly)
+                    foreach (var field in type.GetFields(Declared))
+                        if (!s_EngineState.Contains(field.Name))
+                            field.SetValue(aCopy, Copy(field.GetValue(aSource), aMap));
         }
 
-        /// <summary>Nested [Serializable] objects are copied 10 levels deep, as the engine does; deeper ones are shared.</summary>
-        static object Copy(object aValue, Dictionary<Object, Object> aMap, int aDepth)
+        static object Copy(object aValue, Dictionary<Object, Object> aMap)
         {
             if (aValue == null)
                 return null;
@@ -405,7 +371,7 @@ namespace UnityEngine
                 var array = (Array)((Array)aValue).Clone();
                 if (!type.GetElementType().IsValueType)
                     for (int i = 0; i < array.Length; i++)
-                        array.SetValue(Copy(array.GetValue(i), aMap, aDepth), i);
+                        array.SetValue(Copy(array.GetValue(i), aMap), i);
                 return array;
             }
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
@@ -413,20 +379,8 @@ namespace UnityEngine
                 var list = (IList)Activator.CreateInstance(type, aValue);
                 if (!type.GetGenericArguments()[0].IsValueType)
                     for (int i = 0; i < list.Count; i++)
-                        list[i] = Copy(list[i], aMap, aDepth);
+                        list[i] = Copy(list[i], aMap);
                 return list;
-            }
-            if (aDepth < 10 && type.IsClass && type.Assembly != typeof(object).Assembly && type.IsDefined(typeof(SerializableAttribute), false))
-            {
-                var receiver = aValue as ISerializationCallbackReceiver;
-                if (receiver != null)
-                    receiver.OnBeforeSerialize();
-                var copy = RuntimeHelpers.GetUninitializedObject(type);
-                CopyFields(aValue, copy, aMap, true, aDepth + 1);
-                receiver = copy as ISerializationCallbackReceiver;
-                if (receiver != null)
-                    receiver.OnAfterDeserialize();
-                return copy;
             }
             return aValue;
         }

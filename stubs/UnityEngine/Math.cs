@@ -1,7 +1,6 @@
 // Stand-in for the engine's math types: Mathf, vectors, Quaternion, Color, Matrix4x4 and Bounds,
 // with the engine's conventions (== on vectors and colours is approximate, angles in degrees).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -21,14 +20,6 @@ namespace UnityEngine
         public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
 
         internal const float Epsilon = 9.99999944E-11f;
-
-        internal static string Format(params float[] aValues)
-        {
-            var parts = new string[aValues.Length];
-            for (int i = 0; i < aValues.Length; i++)
-                parts[i] = aValues[i].ToString("F2", CultureInfo.InvariantCulture);
-            return "(" + string.Join(", ", parts) + ")";
-        }
     }
 
     public struct Vector2
@@ -36,8 +27,6 @@ namespace UnityEngine
         public float x, y;
 
         public Vector2(float x, float y) { this.x = x; this.y = y; }
-
-        public override string ToString() { return Mathf.Format(x, y); }
     }
 
     public struct Vector3
@@ -61,8 +50,6 @@ namespace UnityEngine
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
 
         public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-
-        public override string ToString() { return Mathf.Format(x, y, z); }
     }
 
     public struct Vector4
@@ -84,8 +71,6 @@ namespace UnityEngine
         public override bool Equals(object other) { return other is Vector4 && this == (Vector4)other; }
 
         public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
-
-        public override string ToString() { return Mathf.Format(x, y, z, w); }
     }
 
     public struct Color
@@ -105,8 +90,6 @@ namespace UnityEngine
         public override bool Equals(object other) { return other is Color && this == (Color)other; }
 
         public override int GetHashCode() { return new Vector4(r, g, b, a).GetHashCode(); }
-
-        public override string ToString() { return "RGBA" + Mathf.Format(r, g, b, a); }
     }
 
     public struct Quaternion
@@ -151,8 +134,6 @@ namespace UnityEngine
                 v.y + 2f * (q.w * cy + q.z * cx - q.x * cz),
                 v.z + 2f * (q.w * cz + q.x * cy - q.y * cx));
         }
-
-        public override string ToString() { return Mathf.Format(x, y, z, w); }
     }
 
     public struct Matrix4x4

@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public enum HideFlags
     {
-        None = 0,
         HideAndDontSave = 61,
     }
 
@@ -27,8 +26,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Clones a GameObject with its components and children (references inside the copy point
-        /// into the copy), a component with its whole GameObject, or any other object; the copy's
-        /// name ends in "(Clone)".
+        /// into the copy), or any other object; the copy's name ends in "(Clone)".
         /// </summary>
         public static Object Instantiate(Object original)
         {

@@ -9,7 +9,7 @@ namespace UnityEngine
         /// <summary>No geometry, so no sub-meshes until one is set.</summary>
         public int subMeshCount { get; set; }
 
-        public Bounds bounds { get; set; }
+        public Bounds bounds { get; }
 
         public void MarkDynamic()
         {

@@ -31,13 +31,9 @@ namespace UnityEngine
     /// <summary>Stand-in for the engine's ScriptableObject: a data object outside any GameObject.</summary>
     public class ScriptableObject : Object
     {
-        /// <summary>Creates a T and runs its Awake and OnEnable.</summary>
         public static T CreateInstance<T>() where T : ScriptableObject
         {
-            var instance = (T)Activator.CreateInstance(typeof(T), true);
-            Engine.Call(instance, "Awake");
-            Engine.Call(instance, "OnEnable");
-            return instance;
+            return (T)Activator.CreateInstance(typeof(T), true);
         }
     }
 }
@@ -57,7 +53,7 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>
         /// In the next frame step the scene replaces the current one: root objects not kept by
-        /// DontDestroyOnLoad or by the DontSave flags are destroyed, and the operation is done.
+        /// DontDestroyOnLoad are destroyed, and the operation is done.
         /// </summary>
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {

@@ -42,8 +42,8 @@ namespace UnityEngine
     {
         static int s_Level;
 
-        /// <summary>The quality levels of the build, in order; the host may set others.</summary>
-        public static string[] names { get; set; } = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
+        /// <summary>The quality levels of the build, in order.</summary>
+        public static string[] names { get; } = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
 
         public static int GetQualityLevel() { return s_Level; }
 

@@ -22,7 +22,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return m_Parent; }
-            set { SetParent(value, true); }
         }
 
         internal Transform Root { get { return (object)m_Parent == null ? this : m_Parent.Root; } }

@@ -1,11 +1,10 @@
 using System;
 using com.garrarel.entitysystem.entity;
-using com.garrarel.entitysystem.entity.messaging;
 
 namespace com.garrarel.entitysystem.prefab.adaptor
 {
     /// <summary>
-    /// Keeps prefabs by name and makes entities from them; registered with PrefabManager.
+    /// Keeps prefabs by name; registered with PrefabManager.
     /// </summary>
     public interface IPrefabAdaptor
     {
@@ -22,9 +21,5 @@ namespace com.garrarel.entitysystem.prefab.adaptor
         void RemovePrefab(string prefabName);
 
         Type PrefabType { get; }
-
-        IEntity Instantiate(string prefabName);
-
-        IEntity Reconstruct(TransportEntity transportEntity);
     }
 }
