@@ -39,11 +39,17 @@ namespace BelmeZa.Logging
         {
             var message = string.Format(aFormat, aArgs);
             if (aType == LogType.Error || aType == LogType.Exception)
+            {
                 LogError(message, aContext);
+            }
             else if (aType == LogType.Warning)
+            {
                 LogWarning(message, aContext);
+            }
             else
+            {
                 Log(message, aContext);
+            }
         }
 
         string Tagged(object aMessage)

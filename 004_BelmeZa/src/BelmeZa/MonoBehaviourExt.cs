@@ -37,7 +37,9 @@ namespace BelmeZa
                 }
                 var inner = Flatten(nested);
                 while (inner.MoveNext())
+                {
                     yield return inner.Current;
+                }
             }
         }
     }
@@ -56,9 +58,13 @@ namespace BelmeZa
             while (aRoutine.MoveNext())
             {
                 if (aRoutine.Current is T)
+                {
                     Value = (T)aRoutine.Current;
+                }
                 else
+                {
                     yield return aRoutine.Current;
+                }
             }
         }
     }

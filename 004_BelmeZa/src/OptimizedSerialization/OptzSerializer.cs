@@ -30,7 +30,9 @@ namespace OptimizedSerialization
                 {
                     aOutput.Write(aValue != null);
                     if (aValue != null)
+                    {
                         aOutput.Write((string)aValue);
+                    }
                 };
                 s_Read = aInput => aInput.ReadBoolean() ? aInput.ReadString() : null;
             }
@@ -51,7 +53,9 @@ namespace OptimizedSerialization
         static void Check()
         {
             if (s_Write == null)
+            {
                 throw new NotSupportedException("OptzSerializer does not handle " + typeof(T) + ".");
+            }
         }
     }
 
@@ -64,7 +68,9 @@ namespace OptimizedSerialization
         {
             aOutput.Write(aValue != null);
             if (aValue == null)
+            {
                 return;
+            }
             aOutput.Write(aValue.CurVersion);
             aValue.WriteBinary(aOutput);
         }
@@ -73,7 +79,9 @@ namespace OptimizedSerialization
         {
             aValue = null;
             if (!aInput.ReadBoolean())
+            {
                 return;
+            }
             int version = aInput.ReadInt32();
             aValue = (T)new T().ReadBinary(aInput, version);
         }
