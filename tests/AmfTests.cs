@@ -64,6 +64,7 @@ namespace Client.Tests
         public int I; public long L; public float F; public double D; public short S; public int? N;
         public AmfColor E, E2;
         public List<string> Names; public float[] Fs; public List<float> LFs; public Dictionary<string, long> Map, Map2;
+        public IEnumerable<string> Seq; public IDictionary<string, int> IMap;
     }
 
     public class AmfTests
@@ -196,14 +197,24 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void TraitsAreSentOnceAndReused()
+        public void TraitReferencesDynamicMembersAndInterfaceCollectionsAreRead()
         {
-            var list = new List<AmfNode> { new AmfNode { Id = 1 }, new AmfNode { Id = 2, Next = new AmfNode { Id = 3 } } };
-            var bytes = AmfUtils.Serialize(list);
-            Assert.Equal(1, Count(bytes, "amf.test.Node"));
-            var r = (List<AmfNode>)AmfUtils.Deserialize(bytes);
-            Assert.Equal(new[] { 1, 2 }, r.Select(n => n.Id));
-            Assert.Equal(3, r[1].Next.Id);
+            // A second Ext goes as trait reference 0 and the second node as 1, as any AMF3 reader counts.
+            var conv = new AmfConv { Seq = new List<string> { "a" }, IMap = new Dictionary<string, int> { { "k", 1 } } };
+            var bytes = AmfUtils.Serialize(new object[] { new AmfExt { X = 1, Tag = "a" }, new AmfExt { X = 2, Tag = "b" }, new AmfNode { Id = 3 }, new AmfNode { Id = 4 }, conv });
+            Assert.Contains("0A-01-00-00-00-02-00-01-62", BitConverter.ToString(bytes));
+            Assert.Contains("0A-05-04-04", BitConverter.ToString(bytes));
+            var r = (object[])AmfUtils.Deserialize(bytes);
+            Assert.Equal((1, 2, 3, 4), (((AmfExt)r[0]).X, ((AmfExt)r[1]).X, ((AmfNode)r[2]).Id, ((AmfNode)r[3]).Id));
+            Assert.Equal(new[] { "a" }, ((AmfConv)r[4]).Seq);
+            Assert.Equal(1, ((AmfConv)r[4]).IMap["k"]);
+
+            // Another writer's: Ext inline, Ext by trait reference 0, a dynamic anonymous object {k: 5}, then 7.
+            var other = (object[])AmfUtils.Deserialize(Convert.FromHexString("090901" + "0A0719616D662E746573742E457874000000010001610101"
+                + "0A01000000020001620101" + "0A0B01036B040501" + "0407"));
+            Assert.Equal((2, "b"), (((AmfExt)other[1]).X, ((AmfExt)other[1]).Tag));
+            Assert.Equal(5, ((ASObject)other[2])["k"]);
+            Assert.Equal(7, other[3]);
         }
 
         [Theory]

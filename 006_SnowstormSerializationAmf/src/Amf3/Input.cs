@@ -220,8 +220,9 @@ namespace Snowstorm.Serialization.Amf.Amf3
         }
 
         /// <summary>
-        /// Object reference, trait reference ((refId &lt;&lt; 2) | 1), externalizable (7) or inline
-        /// sealed traits ((count &lt;&lt; 4) | 3). A class name nothing registered gives an ASObject
+        /// Object reference, trait reference ((refId &lt;&lt; 2) | 1) or inline traits: externalizable
+        /// (7) or sealed ((count &lt;&lt; 4) | 3, 0x08 added when dynamic). Every inline trait takes
+        /// a slot, an externalizable's too. A class name nothing registered gives an ASObject
         /// holding that name and the members.
         /// </summary>
         public object readObject(Deserializer deserializer, Type target)
@@ -237,26 +238,11 @@ namespace Snowstorm.Serialization.Amf.Amf3
             {
                 cr = classReferences.getClassReference((short)(header >> 2));
             }
-            else if ((header & 4) != 0)
-            {
-                string extName = getString();
-                // Output gives each externalizable class one slot, the first time it is written.
-                var extRef = new ClassReference(extName, 1, new List<string>());
-                if (!classReferences.hasClassReference(extRef)) classReferences.storeClassReference(extRef);
-                Type extType = TypeRegistry.GetTypeFromClassName(extName);
-                if (extType == null || !typeof(IExternalizable).IsAssignableFrom(extType))
-                {
-                    throw new DeserializationException("Cannot read externalizable class " + extName);
-                }
-                var ext = (IExternalizable)Activator.CreateInstance(extType, true);
-                storeReference(ext);
-                ext.readExternal(new DataInput(this, deserializer));
-                return ext;
-            }
             else
             {
                 int count = header >> 4;
-                cr = new ClassReference(getString(), (byte)((header >> 2) & 1), new List<string>(count));
+                // type keeps the header's externalizable (1) and dynamic (2) flags, as Output's cr.type.
+                cr = new ClassReference(getString(), (byte)((header >> 2) & 3), new List<string>(count));
                 for (int i = 0; i < count; i++)
                 {
                     cr.attributeNames.Add(getString());
@@ -265,10 +251,21 @@ namespace Snowstorm.Serialization.Amf.Amf3
             }
 
             Type type = TypeRegistry.GetTypeFromClassName(cr.className);
+            if ((cr.type & 1) != 0)
+            {
+                if (type == null || !typeof(IExternalizable).IsAssignableFrom(type))
+                {
+                    throw new DeserializationException("Cannot read externalizable class " + cr.className);
+                }
+                var ext = (IExternalizable)Activator.CreateInstance(type, true);
+                storeReference(ext);
+                ext.readExternal(new DataInput(this, deserializer));
+                return ext;
+            }
             object obj = type != null ? Activator.CreateInstance(type, true) : new ASObject(cr.className);
             storeReference(obj);
             amf3_mode++;
-            foreach (string name in cr.attributeNames)
+            foreach (string name in MemberNames(cr))
             {
                 if (obj is ASObject)
                 {
@@ -295,6 +292,16 @@ namespace Snowstorm.Serialization.Amf.Amf3
             }
             amf3_mode--;
             return obj;
+        }
+
+        /// <summary>
+        /// The sealed member names, then for a dynamic trait the names read after each value up to
+        /// the empty one.
+        /// </summary>
+        private IEnumerable<string> MemberNames(ClassReference cr)
+        {
+            foreach (string name in cr.attributeNames) yield return name;
+            for (string name = (cr.type & 2) != 0 ? getString() : ""; name.Length > 0; name = getString()) yield return name;
         }
 
         public Dictionary<object, object> readDictionary(Deserializer deserializer, Type target)
@@ -431,7 +438,8 @@ namespace Snowstorm.Serialization.Amf.Amf3
         /// <summary>
         /// Converts a read value to the type of the field, property or element it goes to: numbers
         /// between numeric types, enums from names or numbers, lists, arrays and dictionaries
-        /// element by element. A container reached twice gives the same converted instance.
+        /// element by element, an interface or abstract target as a List or Dictionary of its
+        /// generic arguments. A container reached twice gives the same converted instance.
         /// </summary>
         public object ConvertTo(object value, Type target)
         {
@@ -454,6 +462,10 @@ namespace Snowstorm.Serialization.Amf.Amf3
             {
                 return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
             }
+
+            Type[] generic = type.GetGenericArguments();
+            if (type.IsAbstract && generic.Length == 1) type = typeof(List<>).MakeGenericType(generic);
+            if (type.IsAbstract && generic.Length == 2) type = typeof(Dictionary<,>).MakeGenericType(generic);
 
             object result;
             if (converted.TryGetValue(value, out result) && type.IsInstanceOfType(result))

@@ -601,13 +601,21 @@ namespace Snowstorm.Serialization.Amf.Amf3
 
                     if (aObject is IExternalizable)
                     {
-                        type = 7;
-                        putInteger(type);
-                        putString(className);
-                        // Externalizable classes also take a slot in the class table (once per
-                        // class), which keeps later trait indices aligned with the reader's count.
+                        // Externalizable classes also take a slot in the class table, which keeps
+                        // later trait indices aligned with the reader's count; a class already there
+                        // is sent as a trait reference, as any other.
                         var extRef = new ClassReference(className, 1, new List<string>());
-                        if (!refStorage.classStorage.hasClassReference(extRef)) refStorage.classStorage.storeClassReference(extRef);
+                        if (refStorage.classStorage.hasClassReference(extRef))
+                        {
+                            putInteger((refStorage.classStorage.getClassReferenceId(extRef) << 2) | 1);
+                        }
+                        else
+                        {
+                            refStorage.classStorage.storeClassReference(extRef);
+                            type = 7;
+                            putInteger(type);
+                            putString(className);
+                        }
                         (aObject as IExternalizable).writeExternal(new DataOutput(this, serializer));
                     }
                     else
