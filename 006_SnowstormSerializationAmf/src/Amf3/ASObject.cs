@@ -9,14 +9,6 @@ namespace Snowstorm.Serialization.Amf.Amf3
     {
         public string TypeName { get; set; }
 
-        /// <summary>
-        /// An anonymous object: its class name is empty.
-        /// </summary>
-        public ASObject()
-        {
-            TypeName = "";
-        }
-
         public ASObject(string typeName)
         {
             TypeName = typeName;

@@ -441,7 +441,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
         /// element by element, an interface or abstract target as a List or Dictionary of its
         /// generic arguments. A container reached twice gives the same converted instance.
         /// </summary>
-        public object ConvertTo(object value, Type target)
+        private object ConvertTo(object value, Type target)
         {
             if (value == null || target == null || target.IsInstanceOfType(value))
             {
