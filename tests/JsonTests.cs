@@ -75,13 +75,29 @@ namespace Client.Tests
             var kept = Json.ToJson(hero, stripMetaData: false);
             var back = Json.FromJson<Hero>(kept);
 
-            Assert.Contains("\"Pet\":{\"$type\":\"Client.Tests.JsonTests+Dog\",\"Name\":\"Rex\",\"Barks\":true}", kept);
+            Assert.Contains("\"Pet\":{\"$type\":\"Client.Tests.JsonTests+Dog\",\"$id\":1,\"Name\":\"Rex\",\"Barks\":true}", kept);
             Assert.True(((Dog)back.Pet).Barks);
             Assert.Equal(5, back.Tag);
 
             var stripped = Json.ToJson(hero);
             Assert.DoesNotContain("$", stripped);
             Assert.IsType<Pet>(Json.FromJson<Hero>(stripped).Pet);
+        }
+
+        [Fact]
+        public void SharedAndCyclicReferencesComeBackAsOneInstance()
+        {
+            var rex = new Pet { Name = "Rex" };
+            var hero = new Hero { Pet = rex, Friends = new Dictionary<string, Pet> { { "r", rex } } };
+            hero.Tag = hero;
+
+            var back = Json.FromJson<Hero>(Json.ToJson(hero, stripMetaData: false));
+
+            Assert.Same(back, back.Tag);
+            Assert.Same(back.Pet, back.Friends["r"]);
+            Assert.Equal("Rex", back.Pet.Name);
+            // Stripped, a repeat is written in full again, as before references were kept.
+            Assert.Equal("Rex", Json.FromJson<Hero>(Json.ToJson(hero)).Friends["r"].Name);
         }
 
         [Theory]

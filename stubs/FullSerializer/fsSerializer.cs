@@ -1,6 +1,7 @@
 // Replacement for FullSerializer's fsSerializer (outside code): writes public fields and read/write
-// properties by reflection, "$type" where the runtime type differs from the declared one, and hands
-// the types of added direct converters to them. Failures come back in the fsResult, never thrown.
+// properties by reflection, "$type" where the runtime type differs from the declared one, "$id" and
+// "$ref" for shared references, and hands the types of added direct converters to them. Failures
+// come back in the fsResult, never thrown.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,12 +14,15 @@ namespace FullSerializer
     public class fsSerializer
     {
         private const string TypeKey = "$type";
+        private const string IdKey = "$id";
+        private const string RefKey = "$ref";
         private const string ContentKey = "$content";
-        private static readonly string[] MetadataKeys = { TypeKey, "$id", "$ref", "$version" };
+        private static readonly string[] MetadataKeys = { TypeKey, IdKey, RefKey, "$version" };
         private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
 
-        /// <summary>Objects being written on this thread, to stop at a cycle instead of recursing forever.</summary>
-        [ThreadStatic] private static HashSet<object> _inProgress;
+        /// <summary>The "$id" of each object written (or read) so far by this thread's outermost call.</summary>
+        [ThreadStatic] private static Dictionary<object, long> _written;
+        [ThreadStatic] private static Dictionary<long, object> _read;
 
         private readonly List<fsDirectConverter> _converters = new List<fsDirectConverter>();
 
@@ -43,27 +47,53 @@ namespace FullSerializer
 
         public fsResult TryDeserialize(fsData data, Type storageType, ref object result)
         {
+            bool outer = _read == null;
+            if (outer) _read = new Dictionary<long, object>();
             try
             {
-                return Deserialize(data, storageType, ref result);
+                var deserialized = Deserialize(data, storageType, ref result);
+                Remember(data, result);
+                return deserialized;
             }
             catch (Exception e)
             {
                 return fsResult.Fail(storageType + ": " + e.Message);
             }
+            finally
+            {
+                if (outer) _read = null;
+            }
         }
 
         /// <summary>
-        /// Removes "$type", "$id", "$ref" and "$version" everywhere and unwraps "$content".
+        /// Removes "$type", "$id", "$ref" and "$version" everywhere and unwraps "$content". A "$ref"
+        /// gives way to a copy of the value it names, or null inside that value (a cycle).
         /// </summary>
         public static void StripDeserializationMetadata(ref fsData data)
         {
+            Strip(ref data, new Dictionary<long, fsData>());
+        }
+
+        private static void Strip(ref fsData data, Dictionary<long, fsData> stripped)
+        {
             var dictionary = data.AsDictionary;
             fsData content;
+            if (dictionary != null && dictionary.TryGetValue(RefKey, out content))
+            {
+                if (!stripped.TryGetValue((long)content.Value, out data)) data = fsData.Null;
+                return;
+            }
+            if (dictionary != null && dictionary.TryGetValue(IdKey, out content))
+            {
+                dictionary.Remove(IdKey);
+                Strip(ref data, stripped);
+                stripped[(long)content.Value] = data;
+                return;
+            }
             if (dictionary != null && dictionary.TryGetValue(ContentKey, out content))
             {
                 data = content;
-                StripDeserializationMetadata(ref data);
+                Strip(ref data, stripped);
                 return;
             }
             if (dictionary != null)
@@ -72,7 +102,7 @@ namespace FullSerializer
                 foreach (var key in dictionary.Keys.ToList())
                 {
                     var member = dictionary[key];
-                    StripDeserializationMetadata(ref member);
+                    Strip(ref member, stripped);
                     dictionary[key] = member;
                 }
             }
@@ -80,7 +110,7 @@ namespace FullSerializer
             for (int i = 0; list != null && i < list.Count; i++)
             {
                 var item = list[i];
-                StripDeserializationMetadata(ref item);
+                Strip(ref item, stripped);
                 list[i] = item;
             }
         }
@@ -90,16 +120,27 @@ namespace FullSerializer
             data = fsData.Null;
             if (instance == null) return fsResult.Success;
             var type = instance.GetType();
-            bool tracked = !type.IsValueType;
-            if (_inProgress == null) _inProgress = new HashSet<object>(ReferenceEqualityComparer.Instance);
-            if (tracked && !_inProgress.Add(instance)) return fsResult.Fail(type + ": cyclic reference");
+            // An object is numbered on its first write ("$id") and written as {"$ref": id} when met again.
+            bool tracked = !type.IsValueType && !IsScalar(type);
+            bool outer = _written == null;
+            if (outer) _written = new Dictionary<object, long>(ReferenceEqualityComparer.Instance);
+            long id;
+            if (tracked && _written.TryGetValue(instance, out id))
+            {
+                data = new fsData(new Dictionary<string, fsData> { { RefKey, new fsData(id) } });
+                return fsResult.Success;
+            }
+            id = _written.Count;
+            if (tracked) _written[instance] = id;
             try
             {
                 var result = Serialize(type, instance, out data);
-                if (type != (Nullable.GetUnderlyingType(storageType) ?? storageType))
+                var typed = new Dictionary<string, fsData>();
+                if (type != (Nullable.GetUnderlyingType(storageType) ?? storageType)) typed[TypeKey] = new fsData(type.FullName);
+                if (tracked) typed[IdKey] = new fsData(id);
+                if (typed.Count > 0)
                 {
-                    // An object takes "$type" as its first key; any other value is wrapped in "$content".
-                    var typed = new Dictionary<string, fsData> { { TypeKey, new fsData(type.FullName) } };
+                    // An object takes "$type" and "$id" as its first keys; any other value is wrapped in "$content".
                     var members = data.AsDictionary;
                     if (members == null || DictionaryTypes(type) != null) typed[ContentKey] = data;
                     else foreach (var pair in members) typed[pair.Key] = pair.Value;
@@ -113,7 +154,7 @@ namespace FullSerializer
             }
             finally
             {
-                if (tracked) _inProgress.Remove(instance);
+                if (outer) _written = null;
             }
         }
 
@@ -170,6 +211,11 @@ namespace FullSerializer
             type = Nullable.GetUnderlyingType(type) ?? type;
             var dictionary = data.AsDictionary;
             fsData typeName, content;
+            if (dictionary != null && dictionary.TryGetValue(RefKey, out content))
+            {
+                instance = _read[(long)content.Value];
+                return fsResult.Success;
+            }
             if (dictionary != null && dictionary.TryGetValue(TypeKey, out typeName))
             {
                 var actual = FindType(typeName.Value as string);
@@ -177,8 +223,8 @@ namespace FullSerializer
                     return fsResult.Fail("\"" + typeName.Value + "\" is not a known " + type);
                 if (instance != null && instance.GetType() != actual) instance = null;
                 type = actual;
-                if (dictionary.TryGetValue(ContentKey, out content)) data = content;
             }
+            if (dictionary != null && dictionary.TryGetValue(ContentKey, out content)) data = content;
             if (data.Value == null)
             {
                 instance = null;
@@ -242,6 +288,7 @@ namespace FullSerializer
 
             if (data.AsDictionary == null) return fsResult.Fail(Describe(data) + " does not fit " + type);
             if (instance == null) instance = Activator.CreateInstance(type, true);
+            Remember(data, instance);
             foreach (var member in Members(type))
             {
                 fsData field;
@@ -252,6 +299,13 @@ namespace FullSerializer
                 result += fieldResult;
             }
             return result;
+        }
+
+        /// <summary>Keeps what was read under its "$id", before its members when it has any, for a "$ref" to it.</summary>
+        private static void Remember(fsData data, object instance)
+        {
+            fsData id;
+            if (data.AsDictionary != null && data.AsDictionary.TryGetValue(IdKey, out id)) _read[(long)id.Value] = instance;
         }
 
         private fsDirectConverter FindConverter(Type type)
