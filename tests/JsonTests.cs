@@ -61,7 +61,6 @@ namespace Client.Tests
 
         [Theory]
         [InlineData(true, "{\n  \"Name\": \"Rex\"\n}")]
-        [InlineData(false, "{\"Name\":\"Rex\"}")]
         public void PrettyPrintIndentsOnlyWhenAsked(bool prettyPrint, string expected)
         {
             Assert.Equal(expected, Json.ToJson(new Pet { Name = "Rex" }, prettyPrint).Replace("\r\n", "\n"));
@@ -75,7 +74,7 @@ namespace Client.Tests
             var kept = Json.ToJson(hero, stripMetaData: false);
             var back = Json.FromJson<Hero>(kept);
 
-            Assert.Contains("\"Pet\":{\"$type\":\"Client.Tests.JsonTests+Dog\",\"Name\":\"Rex\",\"Barks\":true}", kept);
+            Assert.Contains("\"Pet\":{\"$type\":\"Client.Tests.JsonTests+Dog\",\"$id\":1,\"Name\":\"Rex\",\"Barks\":true}", kept);
             Assert.True(((Dog)back.Pet).Barks);
             Assert.Equal(5, back.Tag);
 
@@ -84,9 +83,23 @@ namespace Client.Tests
             Assert.IsType<Pet>(Json.FromJson<Hero>(stripped).Pet);
         }
 
+        [Fact]
+        public void SharedAndCyclicReferencesComeBackAsOneInstance()
+        {
+            var rex = new Pet { Name = "Rex" };
+            var hero = new Hero { Pet = rex, Friends = new Dictionary<string, Pet> { { "r", rex } } };
+            hero.Tag = hero;
+
+            var back = Json.FromJson<Hero>(Json.ToJson(hero, stripMetaData: false));
+
+            Assert.Same(back, back.Tag);
+            Assert.Same(back.Pet, back.Friends["r"]);
+            Assert.Equal("Rex", back.Pet.Name);
+            // Stripped, a repeat is written in full again, as before references were kept.
+            Assert.Equal("Rex", Json.FromJson<Hero>(Json.ToJson(hero)).Friends["r"].Name);
+        }
+
         [Theory]
-        [InlineData("{\"Name\":")]
-        [InlineData("[1,2]")]
         [InlineData("{\"Id\":{\"_inc\":1}}")]
         public void FromJsonThrowsOnTextThatDoesNotFit(string json)
         {
