@@ -204,13 +204,13 @@ namespace Client.Tests
         public void InboundMessageHandlerDispatchesEachKind()
         {
             RpcAssembly.Initialize();
-            var handler = new InboundMessageHandler();
+            var driver = Net.NewDriver(1000);
             var listener = new Listener();
-            handler.AddGlobalExceptionListener(listener);
-            var channel = new FakeChannel(Net.NewDriver(1000));
+            driver.AddGlobalExceptionListener(listener);
+            var channel = new FakeChannel(driver);
             var got = new List<object>();
-            handler.AddNotificationListener<RemoteProcedureNotification>(n => got.Add(n));
-            Action<int, object> deliver = (seq, data) => handler.HandleInboundMessage(new ProcessedInboundMessage(channel, seq, EMessageTypes.ApplicationMessage, data));
+            driver.AddNotificationListener<RemoteProcedureNotification>(n => got.Add(n));
+            Action<int, object> deliver = (seq, data) => { channel.Receive(seq, data); driver.Update(); };
 
             var sent = new object[] { new RemoteProcedureResponse(), new UserException(), new ServerException(), new ClientException() };
             foreach (var message in sent)

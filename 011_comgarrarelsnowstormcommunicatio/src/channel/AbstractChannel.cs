@@ -48,7 +48,6 @@ namespace com.garrarel.snowstorm.communication.channel
 		public IPEndPoint RemoteEndPoint { get; private set; }
 
 		public bool Connected { get { return connected; } }
-		public bool Connecting { get { return connecting; } }
 		public bool Disconnecting { get { return disconnecting; } }
 
 		/// <summary>

@@ -130,10 +130,5 @@ namespace com.garrarel.snowstorm.communication.driver
 		{
 			inboundMessageHandler.AddGlobalExceptionListener(listener);
 		}
-
-		public void RemoveGlobalExceptionListener(IGlobalExceptionListener listener)
-		{
-			inboundMessageHandler.RemoveGlobalExceptionListener(listener);
-		}
 	}
 }
