@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Web;
 using com.garrarel.snowstorm.communication.application;
 using com.garrarel.snowstorm.communication.channel;
 using com.garrarel.snowstorm.communication.channel.config;
@@ -15,6 +16,7 @@ using com.garrarel.snowstorm.communication.channel.tcp.config;
 using com.garrarel.snowstorm.communication.channel.tcp.exception;
 using com.garrarel.snowstorm.communication.channel.tcp.readers;
 using com.garrarel.snowstorm.communication.codec;
+using com.garrarel.snowstorm.communication.contenttype;
 using com.garrarel.snowstorm.communication.driver;
 using com.garrarel.snowstorm.communication.driver.configuration;
 using com.garrarel.snowstorm.communication.driver.utils;
@@ -38,16 +40,26 @@ namespace Client.Tests
     {
         public static readonly string Host = Environment.GetEnvironmentVariable("TEST_SERVER_HOST") ?? "127.0.0.1";
         public readonly int HttpPort = FreePort(), TcpPort = FreePort();
-        public readonly StandInServer Server;
+        public readonly IDisposable Server;
         public readonly UpdateLoopCommunicationDriver Driver = NewDriver(1000);
         public readonly TcpChannel Channel;
 
         public Net(bool compression = false, params string[] procedures)
         {
-            Server = new StandInServer(Host, HttpPort, TcpPort, compression, procedures);
-            Server.Start();
-            Channel = new TcpChannel(Driver, new Application("tests", "1"), new AMFCodec(), new TcpChannelConfiguration.Builder { ConnectionPollRate = 5, WriteTimeout = 2000 }.Build(), false);
+            var server = new StandInServer(Host, HttpPort, TcpPort, compression, procedures);
+            server.Start();
+            Server = server;
+            Channel = NewChannel(0, 0);
         }
+
+        public Net(Action<TcpClient> serve, uint heartbeatDelay = 0, uint heartbeatTimeout = 0)
+        {
+            Server = new TestServer(HttpPort, TcpPort, serve);
+            Channel = NewChannel(heartbeatDelay, heartbeatTimeout);
+        }
+
+        private TcpChannel NewChannel(uint heartbeatDelay, uint heartbeatTimeout) =>
+            new TcpChannel(Driver, new Application("tests", "1"), new AMFCodec(), new TcpChannelConfiguration.Builder { ConnectionPollRate = 5, WriteTimeout = 2000, HeartbeatDelay = heartbeatDelay, HeartbeatTimeout = heartbeatTimeout }.Build(), false);
 
         public static UpdateLoopCommunicationDriver NewDriver(int budgetMs) => new UpdateLoopCommunicationDriver(new UpdateLoopDriverConfiguration(TimeSpan.FromMilliseconds(budgetMs)));
 
@@ -76,6 +88,59 @@ namespace Client.Tests
         }
 
         public void Dispose() { Channel.Disconnect(); Server.Dispose(); }
+    }
+
+    /// <summary>
+    /// A game server of the test's own: the HTTP handshake answers the token sent, else a new one;
+    /// the TCP side answers the handshake lines with 200 OK, then hands the connection to serve.
+    /// </summary>
+    internal sealed class TestServer : IDisposable
+    {
+        private readonly HttpListener http = new HttpListener();
+        private readonly TcpListener tcp;
+        private readonly List<TcpClient> clients = new List<TcpClient>();
+
+        public TestServer(int httpPort, int tcpPort, Action<TcpClient> serve)
+        {
+            tcp = new TcpListener(IPEndPointUtils.GetEndPoint(Net.Host, tcpPort));
+            tcp.Start();
+            http.Prefixes.Add(string.Format("http://{0}:{1}/", Net.Host, httpPort));
+            http.Start();
+            Run(() =>
+            {
+                while (true)
+                {
+                    var context = http.GetContext();
+                    string token = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd())["token"] ?? Guid.NewGuid().ToString("N");
+                    context.Response.ContentType = EContentType.TildeSeparatedString.HeaderRepresentation;
+                    context.Response.Close(Encoding.UTF8.GetBytes(string.Join("~", token, Net.Host, tcpPort, 0, false)), false);
+                }
+            });
+            Run(() =>
+            {
+                while (true)
+                {
+                    var client = tcp.AcceptTcpClient();
+                    lock (clients) clients.Add(client);
+                    Run(() =>
+                    {
+                        int b;
+                        for (string head = ""; !head.EndsWith("\r\n\r\n") && (b = client.GetStream().ReadByte()) >= 0; head += (char)b) { }
+                        client.GetStream().Write(Encoding.ASCII.GetBytes("200 OK\r\n\r\n"));
+                        serve(client);
+                    });
+                }
+            });
+        }
+
+        private static void Run(Action action) => new Thread(() => { try { action(); } catch (Exception) { } }) { IsBackground = true }.Start();
+
+        public void Dispose()
+        {
+            http.Close();
+            tcp.Stop();
+            lock (clients) clients.ForEach(c => c.Close());
+        }
     }
 
     internal sealed class FakeChannel : AbstractChannel
@@ -135,6 +200,22 @@ namespace Client.Tests
                 f.Channel.OnConnectionLost += (c, cause) => lost = cause;
                 f.Server.Dispose();
                 Assert.True(Net.Pump(f.Driver, () => lost == EConnectionLossCause.IOError && !f.Channel.Connected));
+            }
+        }
+
+        [Fact]
+        public void LossClosesTheSocketAndALaterConnectWorks()
+        {
+            // The server closes its side, then waits for the client to close its own.
+            var closed = new SemaphoreSlim(0);
+            using (var f = new Net(c => { c.Client.Shutdown(SocketShutdown.Send); c.ReceiveTimeout = 10000; if (c.Client.Receive(new byte[1]) == 0) closed.Release(); }))
+            {
+                EConnectionLossCause? lost = null;
+                f.Channel.OnConnectionLost += (c, cause) => lost = cause;
+                Assert.Null(f.Connect());
+                Assert.True(closed.Wait(10000));
+                Assert.True(Net.Pump(f.Driver, () => lost == EConnectionLossCause.IOError));
+                Assert.Null(f.Connect());
             }
         }
 

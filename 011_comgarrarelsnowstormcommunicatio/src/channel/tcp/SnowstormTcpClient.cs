@@ -223,6 +223,8 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 			this.StopBackgroundWorker();
 			// Cleared so the next connection starts by reading a handshake reply again.
 			isHandshaken = false;
+			// A lost connection's socket is closed; the next Connect opens a new one.
+			tcpClient.Close();
 
 			if(OnConnectionLost != null)
 			{
