@@ -72,11 +72,11 @@ namespace Client.Tests
             return port;
         }
 
-        public Exception Connect()
+        public Exception Connect(bool reuseExistingSession = true)
         {
             Exception result = null;
             bool done = false;
-            Channel.Connect(new SessionAuthenticator(Host, HttpPort), e => { result = e; done = true; });
+            Channel.Connect(new SessionAuthenticator(Host, HttpPort), e => { result = e; done = true; }, reuseExistingSession);
             Assert.True(Pump(Driver, () => done));
             return result;
         }
@@ -216,6 +216,22 @@ namespace Client.Tests
                 Assert.True(closed.Wait(10000));
                 Assert.True(Net.Pump(f.Driver, () => lost == EConnectionLossCause.IOError));
                 Assert.Null(f.Connect());
+            }
+        }
+
+        [Fact]
+        public void ConnectWithoutReusingTheSessionAsksForANewOne()
+        {
+            using (var f = new Net(c => c.GetStream().CopyTo(Stream.Null)))
+            {
+                Assert.Null(f.Connect());
+                var first = f.Driver.Session;
+                f.Channel.Disconnect();
+                Assert.Null(f.Connect());
+                Assert.Equal(first, f.Driver.Session);
+                f.Channel.Disconnect();
+                Assert.Null(f.Connect(false));
+                Assert.NotEqual(first, f.Driver.Session);
             }
         }
 

@@ -52,8 +52,9 @@ namespace com.garrarel.snowstorm.communication.channel
 
 		/// <summary>
 		/// completionCallback gets null once connected, else the exception of the failed step.
+		/// reuseExistingSession false asks the server for a new session.
 		/// </summary>
-		public void Connect(SessionAuthenticator authenticator, Action<Exception> completionCallback)
+		public void Connect(SessionAuthenticator authenticator, Action<Exception> completionCallback, bool reuseExistingSession = true)
 		{
 			if (authenticator == null) throw new ArgumentNullException(nameof(authenticator));
 			if (connected || connecting) throw new InvalidOperationException("Channel is already connected or connecting.");
@@ -72,7 +73,7 @@ namespace com.garrarel.snowstorm.communication.channel
 				GameMessagesCodec.UseCompression = response.UseCompression;
 
 				ConnectImpl(connectException => OnConnectDone(connectException, completionCallback));
-			});
+			}, reuseExistingSession);
 		}
 
 		private void OnConnectDone(Exception exception, Action<Exception> completionCallback)
