@@ -8,6 +8,7 @@ using com.garrarel.snowstorm.communication.frame;
 using com.garrarel.snowstorm.communication.processable;
 using com.garrarel.snowstorm.communication.protocol;
 using com.garrarel.snowstorm.communication.session;
+using com.garrarel.snowstorm.communication.task;
 
 namespace com.garrarel.snowstorm.communication.channel
 {
@@ -97,6 +98,8 @@ namespace com.garrarel.snowstorm.communication.channel
 			{
 				connected = false;
 				disconnecting = false;
+				// Tasks still waiting for a response are dropped with the connection.
+				RequestTaskCache.Clear();
 			});
 		}
 
