@@ -81,9 +81,9 @@ namespace Client.Tests
             return result;
         }
 
-        public static bool Pump(CommunicationDriverBase driver, Func<bool> done)
+        public static bool Pump(CommunicationDriverBase driver, Func<bool> done, int limitMs = 10000)
         {
-            for (long end = Environment.TickCount64 + 10000; !done() && Environment.TickCount64 < end; Thread.Sleep(2)) driver.Update();
+            for (long end = Environment.TickCount64 + limitMs; !done() && Environment.TickCount64 < end; Thread.Sleep(2)) driver.Update();
             return done();
         }
 
@@ -200,6 +200,32 @@ namespace Client.Tests
                 f.Channel.OnConnectionLost += (c, cause) => lost = cause;
                 f.Server.Dispose();
                 Assert.True(Net.Pump(f.Driver, () => lost == EConnectionLossCause.IOError && !f.Channel.Connected));
+            }
+        }
+
+        [Fact]
+        public void HeartbeatTimeoutWhenTheServerStopsAnswering()
+        {
+            using (var f = new Net(c => c.GetStream().CopyTo(Stream.Null), 100, 500))
+            {
+                EConnectionLossCause? lost = null;
+                f.Channel.OnConnectionLost += (c, cause) => lost = cause;
+                Assert.Null(f.Connect());
+                Assert.True(Net.Pump(f.Driver, () => lost == EConnectionLossCause.HeartbeatTimeout && !f.Channel.Connected));
+            }
+        }
+
+        [Fact]
+        public void FramesFromTheServerKeepTheChannelAlivePastTheTimeout()
+        {
+            // The server echoes every frame, so each heartbeat comes back.
+            using (var f = new Net(c => c.GetStream().CopyTo(c.GetStream()), 100, 1000))
+            {
+                bool lost = false;
+                f.Channel.OnConnectionLost += (c, cause) => lost = true;
+                Assert.Null(f.Connect());
+                Assert.False(Net.Pump(f.Driver, () => lost, 3000));
+                Assert.True(f.Channel.Connected);
             }
         }
 

@@ -17,6 +17,7 @@ using com.garrarel.snowstorm.communication.frame;
 using com.garrarel.snowstorm.communication.frame.decoder.tcp;
 using com.garrarel.snowstorm.communication.frame.encoder.tcp;
 using com.garrarel.snowstorm.communication.messaging.amf;
+using com.garrarel.snowstorm.communication.messaging.driver;
 using com.garrarel.snowstorm.communication.messaging.exceptions;
 using com.garrarel.snowstorm.communication.processable;
 using com.garrarel.snowstorm.communication.session;
@@ -32,7 +33,8 @@ namespace GameServer
     /// one). The TCP side takes the handshake lines, answers "200 OK" for a token issued here and
     /// "401 Unauthorized" otherwise, then answers each RemoteProcedureRequest with a response whose
     /// result holds the request's parameters and pushes a notification with the same values. With
-    /// a procedure list, any other procedure is answered with a UserException naming it.
+    /// a procedure list, any other procedure is answered with a UserException naming it. A heartbeat
+    /// frame is answered with one.
     /// </summary>
     public sealed class StandInServer : IDisposable
     {
@@ -232,6 +234,7 @@ namespace GameServer
             private readonly TcpFrameDecoder decoder = new TcpFrameDecoder();
             private readonly TcpFrameEncoder encoder = new TcpFrameEncoder();
             private readonly ServerCodec codec = new ServerCodec();
+            private readonly ServerCodec driverCodec = new ServerCodec();
 
             public Connection(StandInServer server, NetworkStream stream)
             {
@@ -251,6 +254,13 @@ namespace GameServer
 
             private void Answer(TcpFrameDecoder.Frame frame)
             {
+                if (frame.MessageType == EMessageTypes.DriverMessage)
+                {
+                    var message = driverCodec.Deserialize(frame.MessageContent, null) as DriverMessage;
+                    if (message != null && message.Type == DriverMessageTypes.Heartbeat) Send(frame.SequenceId, message, message, EMessageTypes.DriverMessage);
+                    return;
+                }
+
                 var request = codec.Deserialize(frame.MessageContent, null) as RemoteProcedureRequest;
                 if (request == null)
                 {
@@ -276,15 +286,16 @@ namespace GameServer
 
             /// <summary>
             /// The encoder reads only the sequence id and type of the outbound message, so the
-            /// request answered stands in as its carrier.
+            /// request answered stands in as its carrier. Driver messages go uncompressed, as the
+            /// client sends them.
             /// </summary>
-            private void Send(int sequenceId, AbstractRequest carrier, object payload)
+            private void Send(int sequenceId, AbstractRequest carrier, object payload, EMessageTypes type = EMessageTypes.ApplicationMessage)
             {
                 using (var frame = new MemoryStream())
                 {
                     using (var writer = new BinaryWriter(frame))
                     {
-                        encoder.EncodeFrame(writer, new ProcessableOutboundMessage(sequenceId, carrier, EMessageTypes.ApplicationMessage), codec.Encode(payload));
+                        encoder.EncodeFrame(writer, new ProcessableOutboundMessage(sequenceId, carrier, type), (type == EMessageTypes.DriverMessage ? driverCodec : codec).Encode(payload));
                     }
 
                     byte[] bytes = frame.ToArray();

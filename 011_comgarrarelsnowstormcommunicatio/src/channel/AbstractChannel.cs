@@ -22,6 +22,7 @@ namespace com.garrarel.snowstorm.communication.channel
 		private volatile bool connected;
 		private volatile bool connecting;
 		private volatile bool disconnecting;
+		private readonly AbstractCodec driverMessagesCodec = new AMFCodec();
 
 		protected AbstractChannel(CommunicationDriverBase driver, Application application, AbstractCodec gameMessagesCodec, Protocol protocol, ChannelConfiguration configuration, bool debug)
 		{
@@ -118,11 +119,11 @@ namespace com.garrarel.snowstorm.communication.channel
 		}
 
 		/// <summary>
-		/// One codec serves every message type here.
+		/// Driver messages have a codec of their own, never compressed.
 		/// </summary>
 		protected AbstractCodec GetCodecForMessageType(EMessageTypes messageType)
 		{
-			return GameMessagesCodec;
+			return messageType == EMessageTypes.DriverMessage ? driverMessagesCodec : GameMessagesCodec;
 		}
 
 		internal void SendMessage(ProcessableOutboundMessage message)

@@ -6,6 +6,7 @@ using com.garrarel.snowstorm.communication.driver.configuration;
 using com.garrarel.snowstorm.communication.driver.utils;
 using com.garrarel.snowstorm.communication.frame;
 using com.garrarel.snowstorm.communication.messaging.amf;
+using com.garrarel.snowstorm.communication.messaging.driver;
 using com.garrarel.snowstorm.communication.processable;
 using com.garrarel.snowstorm.communication.session;
 using com.garrarel.snowstorm.communication.task;
@@ -95,6 +96,14 @@ namespace com.garrarel.snowstorm.communication.driver
 		{
 			RequestTaskCache.Put(task);
 			OnMessageReadyToBeSent(new ProcessableOutboundMessage(task.SequenceId, task.Request, EMessageTypes.ApplicationMessage), task.Channel);
+		}
+
+		/// <summary>
+		/// A driver message has no task: it is queued like a request and expects no response.
+		/// </summary>
+		internal void Send(DriverMessage message, AbstractChannel channel)
+		{
+			OnMessageReadyToBeSent(new ProcessableOutboundMessage(SequenceId.NO_RESPONSE_ID, message, EMessageTypes.DriverMessage), channel);
 		}
 
 		protected void SendMessageToChannel(ProcessableOutboundMessage message, AbstractChannel channel)

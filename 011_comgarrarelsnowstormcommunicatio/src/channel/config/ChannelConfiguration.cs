@@ -1,7 +1,7 @@
 namespace com.garrarel.snowstorm.communication.channel.config
 {
 	/// <summary>
-	/// Heartbeat settings, in milliseconds; carried only, nothing here sends a heartbeat.
+	/// Heartbeat settings, in milliseconds; 0 turns either off.
 	/// </summary>
 	public class ChannelConfiguration
 	{

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using com.garrarel.snowstorm.communication.channel.tcp.exception;
 using com.garrarel.snowstorm.communication.channel.tcp.readers;
 using com.garrarel.snowstorm.communication.driver;
+using com.garrarel.snowstorm.communication.messaging.driver;
 using allalor.common.log;
 
 namespace com.garrarel.snowstorm.communication.channel.tcp
@@ -14,7 +15,7 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 	/// <summary>
 	/// Owns a socket polled by a System.Timers.Timer. Each tick sends the queued bytes, then reads
 	/// everything available. Inbound bytes go to the handshake reader until a 200 reply arrives,
-	/// and to the message reader after that.
+	/// and to the message reader after that. Once handshaken, each tick also keeps the heartbeat.
 	/// </summary>
 	[System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1001:TypesThatOwnDisposableFieldsShouldBeDisposable", Justification = "Cleanup idiom.")]
 	public class SnowstormTcpClient
@@ -33,6 +34,11 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 		/// </summary>
 		private volatile bool isConnecting;
 		private bool isHandshaken;
+		/// <summary>
+		/// Environment.TickCount64 of the last bytes read and of the last heartbeat queued.
+		/// </summary>
+		private long lastReceived;
+		private long lastHeartbeat;
 		private TCPMessageReader messageReader;
 		private Queue<byte[]> outboundQueue;
 		private TcpClient tcpClient;
@@ -46,7 +52,7 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 			outboundQueue = new Queue<byte[]>();
 		}
 
-		public event Action OnConnectionLost;
+		public event Action<EConnectionLossCause> OnConnectionLost;
 		public event Action<byte[]> OnMessageReceived;
 		public event Action<Exception> OnTCPHandshakeComplete;
 
@@ -173,6 +179,7 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 							// goes out on the first tick.
 							this.SendPendingMessages();
 							this.ReadAvailableData();
+							this.KeepAlive();
 						}
 						catch(TCPHandshakeException exception)
 						{
@@ -196,7 +203,7 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 							if(exception is EndOfStreamException || exception is IOException)
 							{
 								// If the socket gets closed, this exception means the communication is broken
-								this.RaiseConnectionLost();
+								this.RaiseConnectionLost(EConnectionLossCause.IOError);
 							}
 							else
 							{
@@ -207,7 +214,7 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 					}
 					else
 					{
-						this.RaiseConnectionLost();
+						this.RaiseConnectionLost(EConnectionLossCause.IOError);
 					}
 				}
 				catch(Exception e)
@@ -218,7 +225,7 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 			}
 		}
 
-		protected void RaiseConnectionLost()
+		protected void RaiseConnectionLost(EConnectionLossCause cause)
 		{
 			this.StopBackgroundWorker();
 			// Cleared so the next connection starts by reading a handshake reply again.
@@ -228,7 +235,30 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 
 			if(OnConnectionLost != null)
 			{
-				OnConnectionLost();
+				OnConnectionLost(cause);
+			}
+		}
+
+		/// <summary>
+		/// Nothing read for HeartbeatTimeout ms loses the connection; otherwise a heartbeat is queued
+		/// every HeartbeatDelay ms. 0 turns either off.
+		/// </summary>
+		private void KeepAlive()
+		{
+			if(!isHandshaken)
+			{
+				return;
+			}
+
+			long now = Environment.TickCount64;
+			if(this.channel.Configuration.HeartbeatTimeout > 0 && now - lastReceived >= this.channel.Configuration.HeartbeatTimeout)
+			{
+				this.RaiseConnectionLost(EConnectionLossCause.HeartbeatTimeout);
+			}
+			else if(this.channel.Configuration.HeartbeatDelay > 0 && now - lastHeartbeat >= this.channel.Configuration.HeartbeatDelay)
+			{
+				lastHeartbeat = now;
+				this.channel.Driver.Send(new DriverMessage(DriverMessageTypes.Heartbeat), this.channel);
 			}
 		}
 
@@ -291,6 +321,7 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 					int bytesRead = tcpStream.Read(inboundBuffer, 0, INBOUND_SOCKET_READ_CHUNK_SIZE);
 					if(bytesRead > 0)
 					{
+						lastReceived = Environment.TickCount64;
 						inboundStream.Write(inboundBuffer, 0, bytesRead);
 
 						// Rewind to the start of the bytes just written

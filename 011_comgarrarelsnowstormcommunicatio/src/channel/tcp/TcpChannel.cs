@@ -7,6 +7,7 @@ using com.garrarel.snowstorm.communication.channel.tcp.config;
 using com.garrarel.snowstorm.communication.codec;
 using com.garrarel.snowstorm.communication.codec.attributes;
 using com.garrarel.snowstorm.communication.driver;
+using com.garrarel.snowstorm.communication.frame;
 using com.garrarel.snowstorm.communication.frame.decoder.tcp;
 using com.garrarel.snowstorm.communication.frame.encoder.tcp;
 using com.garrarel.snowstorm.communication.processable;
@@ -57,11 +58,11 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 		}
 
 		[System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Usage", "CA2202:Do not dispose objects multiple times", Justification = "It's caught.")]
-		protected virtual void tcpClient_OnConnectionLost()
+		protected virtual void tcpClient_OnConnectionLost(EConnectionLossCause cause)
 		{
 			// Only an unexpected loss is reported. A loss during a requested disconnect is
 			// ignored.
-			if(Connected && !Disconnecting) RaiseConnectionLost(EConnectionLossCause.IOError);
+			if(Connected && !Disconnecting) RaiseConnectionLost(cause);
 		}
 
 		protected virtual void tcpClient_OnMessageReceived(byte[] receivedContent)
@@ -81,6 +82,12 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 				// The raw bytes are logged as comma-separated decimals, e.g. "1,2,255".
 				Log.Error("Failed to deserialize inbound message\n\tCaught exception = {0}\n\tBytes deserialized = '{1}'.", e, ByteArrayToString(receivedContent));
 				throw;
+			}
+
+			// Driver frames only keep the connection alive; the game's handler never sees them.
+			if(processedInboundMessage.MessageType == EMessageTypes.DriverMessage)
+			{
+				return;
 			}
 
 			this.RaiseMessageReceived(processedInboundMessage);

@@ -12,6 +12,13 @@ namespace com.garrarel.snowstorm.communication.messaging.driver
 		public readonly DriverMessageTypes Type;
 		public readonly byte[] ExtraContent;
 
+		/// <summary>
+		/// For the codec, which creates the message before it sets the fields.
+		/// </summary>
+		private DriverMessage()
+		{
+		}
+
 		public DriverMessage(DriverMessageTypes message)
 		{
 			Type = message;
