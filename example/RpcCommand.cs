@@ -26,18 +26,20 @@ namespace Example
     /// </summary>
     public static class RpcCommand
     {
-        private const string Usage = "usage: rpc [--host NAME] [--port HANDSHAKE_PORT] PROCEDURE[:VALUE,VALUE...]...  (procedures: echo, greet; host and port also from GAME_SERVER_HOST, GAME_SERVER_PORT)";
+        private const string Usage = "usage: rpc [--host NAME] [--port HANDSHAKE_PORT] [--stay SECONDS] PROCEDURE[:VALUE,VALUE...]...  (procedures: echo, greet; host and port also from GAME_SERVER_HOST, GAME_SERVER_PORT)";
 
         public static int Run(string[] args)
         {
             string host = Environment.GetEnvironmentVariable("GAME_SERVER_HOST") ?? "127.0.0.1";
             string port = Environment.GetEnvironmentVariable("GAME_SERVER_PORT");
             var calls = new List<RequestInfo>();
+            int stay = 0;
 
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--host" && i + 1 < args.Length) host = args[++i];
                 else if (args[i] == "--port" && i + 1 < args.Length) port = args[++i];
+                else if (args[i] == "--stay" && i + 1 < args.Length && int.TryParse(args[i + 1], out stay)) i++;
                 else
                 {
                     string[] parts = args[i].Split(new[] { ':' }, 2);
@@ -51,8 +53,9 @@ namespace Example
             if (calls.Count == 0 || !int.TryParse(port, out handshakePort)) { Console.WriteLine(Usage); return 1; }
 
             var driver = new UpdateLoopCommunicationDriver(new UpdateLoopDriverConfiguration(TimeSpan.FromMilliseconds(20)));
-            var configuration = new TcpChannelConfiguration.Builder { ConnectionPollRate = 10, WriteTimeout = 1000 }.Build();
+            var configuration = new TcpChannelConfiguration.Builder { ConnectionPollRate = 10, WriteTimeout = 1000, HeartbeatDelay = 1000, HeartbeatTimeout = 3000 }.Build();
             var channel = new TcpChannel(driver, new Application("example", "1.0"), new AMFCodec(), configuration, false);
+            channel.OnConnectionLost += (c, cause) => Console.WriteLine("OnConnectionLost: {0}", cause);
             var manager = Singleton<RPCManager>.Instance;
             manager.SetChannel(channel);
             var provider = new ExampleProvider();
@@ -76,6 +79,8 @@ namespace Example
 
             Console.WriteLine("Connected: session {0}, game server {1}, compression {2}", driver.Session.AccessToken, channel.RemoteEndPoint, channel.GameMessagesCodec.UseCompression ? "on" : "off");
             Pump(driver, () => provider.Answers == calls.Count && provider.Notifications == provider.Responses);
+            if (stay > 0) Console.WriteLine("Staying {0} s", stay);
+            Pump(driver, () => false, stay * 1000);
             channel.Disconnect();
             return provider.Answers == calls.Count ? 0 : 1;
         }
@@ -89,10 +94,10 @@ namespace Example
             return text;
         }
 
-        private static void Pump(CommunicationDriverBase driver, Func<bool> done)
+        private static void Pump(CommunicationDriverBase driver, Func<bool> done, int limitMs = 10000)
         {
             var watch = Stopwatch.StartNew();
-            while (!done() && watch.ElapsedMilliseconds < 10000)
+            while (!done() && watch.ElapsedMilliseconds < limitMs)
             {
                 driver.Update();
                 Thread.Sleep(10);
