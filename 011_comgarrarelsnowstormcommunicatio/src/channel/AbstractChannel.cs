@@ -8,6 +8,7 @@ using com.garrarel.snowstorm.communication.frame;
 using com.garrarel.snowstorm.communication.processable;
 using com.garrarel.snowstorm.communication.protocol;
 using com.garrarel.snowstorm.communication.session;
+using com.garrarel.snowstorm.communication.task;
 
 namespace com.garrarel.snowstorm.communication.channel
 {
@@ -21,6 +22,7 @@ namespace com.garrarel.snowstorm.communication.channel
 		private volatile bool connected;
 		private volatile bool connecting;
 		private volatile bool disconnecting;
+		private readonly AbstractCodec driverMessagesCodec = new AMFCodec();
 
 		protected AbstractChannel(CommunicationDriverBase driver, Application application, AbstractCodec gameMessagesCodec, Protocol protocol, ChannelConfiguration configuration, bool debug)
 		{
@@ -48,13 +50,13 @@ namespace com.garrarel.snowstorm.communication.channel
 		public IPEndPoint RemoteEndPoint { get; private set; }
 
 		public bool Connected { get { return connected; } }
-		public bool Connecting { get { return connecting; } }
 		public bool Disconnecting { get { return disconnecting; } }
 
 		/// <summary>
 		/// completionCallback gets null once connected, else the exception of the failed step.
+		/// reuseExistingSession false asks the server for a new session.
 		/// </summary>
-		public void Connect(SessionAuthenticator authenticator, Action<Exception> completionCallback)
+		public void Connect(SessionAuthenticator authenticator, Action<Exception> completionCallback, bool reuseExistingSession = true)
 		{
 			if (authenticator == null) throw new ArgumentNullException(nameof(authenticator));
 			if (connected || connecting) throw new InvalidOperationException("Channel is already connected or connecting.");
@@ -73,7 +75,7 @@ namespace com.garrarel.snowstorm.communication.channel
 				GameMessagesCodec.UseCompression = response.UseCompression;
 
 				ConnectImpl(connectException => OnConnectDone(connectException, completionCallback));
-			});
+			}, reuseExistingSession);
 		}
 
 		private void OnConnectDone(Exception exception, Action<Exception> completionCallback)
@@ -97,6 +99,8 @@ namespace com.garrarel.snowstorm.communication.channel
 			{
 				connected = false;
 				disconnecting = false;
+				// Tasks still waiting for a response are dropped with the connection.
+				RequestTaskCache.Clear();
 			});
 		}
 
@@ -115,11 +119,11 @@ namespace com.garrarel.snowstorm.communication.channel
 		}
 
 		/// <summary>
-		/// One codec serves every message type here.
+		/// Driver messages have a codec of their own, never compressed.
 		/// </summary>
 		protected AbstractCodec GetCodecForMessageType(EMessageTypes messageType)
 		{
-			return GameMessagesCodec;
+			return messageType == EMessageTypes.DriverMessage ? driverMessagesCodec : GameMessagesCodec;
 		}
 
 		internal void SendMessage(ProcessableOutboundMessage message)
