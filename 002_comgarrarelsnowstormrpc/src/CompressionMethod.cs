@@ -3,9 +3,7 @@ using System.Collections.Generic;
 namespace com.garrarel.snowstorm.rpc
 {
 	/// <summary>
-	/// Merges the parameters of a request waiting in the RPCRequestQueue with those of a new
-	/// request for the same procedure, so one request goes instead of two; (queued, next) => next
-	/// keeps only the latest.
+	/// Merges a new request's parameters into those of the one waiting for the same procedure.
 	/// </summary>
 	public delegate List<object> CompressionMethod(List<object> queuedParameters, List<object> newParameters);
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using allalor.common.typeregistry;
 using com.garrarel.snowstorm.communication.channel;
@@ -13,10 +12,8 @@ using com.garrarel.snowstorm.rpc.router;
 namespace com.garrarel.snowstorm.rpc
 {
 	/// <summary>
-	/// Reached through Singleton&lt;RPCManager&gt;. The game registers its providers with Router and
-	/// gives the channel with SetChannel; requests then go through the channel's driver, and
-	/// responses, notifications and exceptions come back to the providers' routes during the
-	/// driver's Update().
+	/// Reached through Singleton&lt;RPCManager&gt;: providers register with Router, SetChannel gives
+	/// the channel whose driver sends the requests.
 	/// </summary>
 	public class RPCManager
 	{
@@ -38,8 +35,6 @@ namespace com.garrarel.snowstorm.rpc
 
 		public void SetChannel(AbstractChannel channel)
 		{
-			if (channel == null) throw new ArgumentNullException(nameof(channel));
-
 			if (Channel != null)
 			{
 				Channel.OnConnected -= OnChannelConnected;
@@ -59,10 +54,6 @@ namespace com.garrarel.snowstorm.rpc
 		/// </summary>
 		public RequestTask<RemoteProcedureRequest, RemoteProcedureResponse> SendRequest(BaseRPCProvider sender, RequestInfo requestInfo)
 		{
-			if (sender == null) throw new ArgumentNullException(nameof(sender));
-			if (requestInfo == null) throw new ArgumentNullException(nameof(requestInfo));
-			if (Channel == null) throw new InvalidOperationException("No channel: call SetChannel first.");
-
 			var request = new RemoteProcedureRequest
 			{
 				providerCName = TypeRegistry.GetRegisteredClassName(sender.GetType()),

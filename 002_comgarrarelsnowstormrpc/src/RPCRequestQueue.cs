@@ -7,9 +7,7 @@ using com.garrarel.snowstorm.rpc.messaging;
 namespace com.garrarel.snowstorm.rpc
 {
 	/// <summary>
-	/// Requests made while offline that may wait, in call order, until the channel connects. A
-	/// CompressionMethod added for a provider's procedure folds a new request for it into the one
-	/// already waiting.
+	/// OfflineAllowed requests waiting, in call order, for the channel to connect.
 	/// </summary>
 	public class RPCRequestQueue
 	{
@@ -27,16 +25,11 @@ namespace com.garrarel.snowstorm.rpc
 
 		public void AddCompressionMethod(BaseRPCProvider provider, string procedureName, CompressionMethod method)
 		{
-			if (provider == null) throw new ArgumentNullException(nameof(provider));
-			if (procedureName == null) throw new ArgumentNullException(nameof(procedureName));
-			if (method == null) throw new ArgumentNullException(nameof(method));
-
 			compressionMethods[Key(TypeRegistry.GetRegisteredClassName(provider.GetType()), procedureName)] = method;
 		}
 
 		/// <summary>
-		/// Returns the task that will carry the request: the waiting one when it was compressed
-		/// into it.
+		/// A request a CompressionMethod folds into a waiting one returns the waiting task.
 		/// </summary>
 		internal RequestTask<RemoteProcedureRequest, RemoteProcedureResponse> Enqueue(RequestTask<RemoteProcedureRequest, RemoteProcedureResponse> task)
 		{

@@ -4,14 +4,11 @@ namespace com.garrarel.snowstorm.rpc.utils
 {
 	public static class AttributeUtils
 	{
-		/// <summary>
-		/// The name as written between brackets: ResponseAttribute gives "Response".
-		/// </summary>
 		public static string GetSimpleName(Type attributeType)
 		{
 			const string suffix = "Attribute";
 			string name = attributeType.Name;
-			return name.EndsWith(suffix, StringComparison.Ordinal) && name.Length > suffix.Length ? name.Substring(0, name.Length - suffix.Length) : name;
+			return name.EndsWith(suffix, StringComparison.Ordinal) ? name.Substring(0, name.Length - suffix.Length) : name;
 		}
 	}
 }

@@ -7,10 +7,8 @@ namespace com.garrarel.snowstorm.rpc.utils
 	public static class DynamicInvocationUtils
 	{
 		/// <summary>
-		/// Fits received values to the method's parameters: numbers and strings are converted to
-		/// the declared type (enums from names or numbers), values past the last regular parameter
-		/// are packed into its params array, and missing trailing optional parameters get their
-		/// default values. Other count mismatches are left for Invoke to report.
+		/// Converts received values to the parameter types and packs those past the last regular
+		/// parameter into its params array.
 		/// </summary>
 		public static void PrepareReflectiveInvokeParameters(MethodInfo method, ref object[] parameters)
 		{
@@ -30,15 +28,6 @@ namespace com.garrarel.snowstorm.rpc.utils
 				Array.Resize(ref parameters, infos.Length);
 				parameters[last] = rest;
 			}
-			else if (parameters.Length < infos.Length && infos[parameters.Length].HasDefaultValue)
-			{
-				int count = parameters.Length;
-				Array.Resize(ref parameters, infos.Length);
-				for (int i = count; i < infos.Length; i++)
-				{
-					parameters[i] = infos[i].DefaultValue;
-				}
-			}
 
 			for (int i = 0; i < Math.Min(parameters.Length, infos.Length); i++)
 			{
@@ -53,16 +42,9 @@ namespace com.garrarel.snowstorm.rpc.utils
 				return value;
 			}
 
-			Type target = Nullable.GetUnderlyingType(type) ?? type;
-
-			if (target.IsEnum)
+			if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(type))
 			{
-				return value is string ? Enum.Parse(target, (string)value) : Enum.ToObject(target, value);
-			}
-
-			if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(target))
-			{
-				return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
+				return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 			}
 
 			return value;

@@ -1,5 +1,3 @@
-using System;
-
 namespace com.garrarel.snowstorm.communication.application
 {
 	/// <summary>
@@ -9,9 +7,6 @@ namespace com.garrarel.snowstorm.communication.application
 	{
 		public Application(string name, string version)
 		{
-			if (string.IsNullOrEmpty(name)) throw new ArgumentNullException("name");
-			if (string.IsNullOrEmpty(version)) throw new ArgumentNullException("version");
-
 			Name = name;
 			Version = version;
 		}

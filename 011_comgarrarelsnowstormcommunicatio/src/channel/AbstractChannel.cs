@@ -13,30 +13,22 @@ using com.garrarel.snowstorm.communication.task;
 namespace com.garrarel.snowstorm.communication.channel
 {
 	/// <summary>
-	/// A connection to the game server. Connect runs the HTTP handshake first: its answer gives the
-	/// driver the session, this channel the end point and the codec the compression flag; then
-	/// ConnectImpl opens the transport. Callbacks and events run during the driver's Update().
+	/// Connect runs the HTTP handshake, whose answer gives the driver the session, this channel the
+	/// end point and the codec the compression flag, then ConnectImpl. Callbacks and events run
+	/// during the driver's Update().
 	/// </summary>
 	public abstract class AbstractChannel : IDisposable
 	{
 		private volatile bool connected;
-		private volatile bool connecting;
 		private volatile bool disconnecting;
 		private readonly AbstractCodec driverMessagesCodec = new AMFCodec();
 
 		protected AbstractChannel(CommunicationDriverBase driver, Application application, AbstractCodec gameMessagesCodec, Protocol protocol, ChannelConfiguration configuration, bool debug)
 		{
-			if (driver == null) throw new ArgumentNullException(nameof(driver));
-			if (application == null) throw new ArgumentNullException(nameof(application));
-			if (gameMessagesCodec == null) throw new ArgumentNullException(nameof(gameMessagesCodec));
-			if (protocol == null) throw new ArgumentNullException(nameof(protocol));
-			if (configuration == null) throw new ArgumentNullException(nameof(configuration));
-
 			Driver = driver;
 			Application = application;
 			GameMessagesCodec = gameMessagesCodec;
 			Protocol = protocol;
-			Debug = debug;
 		}
 
 		public event Action<AbstractChannel> OnConnected;
@@ -46,7 +38,6 @@ namespace com.garrarel.snowstorm.communication.channel
 		public Application Application { get; private set; }
 		public AbstractCodec GameMessagesCodec { get; private set; }
 		public Protocol Protocol { get; private set; }
-		public bool Debug { get; private set; }
 		public IPEndPoint RemoteEndPoint { get; private set; }
 
 		public bool Connected { get { return connected; } }
@@ -58,10 +49,6 @@ namespace com.garrarel.snowstorm.communication.channel
 		/// </summary>
 		public void Connect(SessionAuthenticator authenticator, Action<Exception> completionCallback, bool reuseExistingSession = true)
 		{
-			if (authenticator == null) throw new ArgumentNullException(nameof(authenticator));
-			if (connected || connecting) throw new InvalidOperationException("Channel is already connected or connecting.");
-
-			connecting = true;
 			authenticator.Authenticate(this, (status, exception, response) =>
 			{
 				if (exception != null)
@@ -81,7 +68,6 @@ namespace com.garrarel.snowstorm.communication.channel
 		private void OnConnectDone(Exception exception, Action<Exception> completionCallback)
 		{
 			connected = exception == null;
-			connecting = false;
 
 			Driver.QueueToUpdateLoop(() =>
 			{

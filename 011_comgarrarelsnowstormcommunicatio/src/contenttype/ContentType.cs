@@ -1,5 +1,3 @@
-using System;
-
 namespace com.garrarel.snowstorm.communication.contenttype
 {
 	/// <summary>
@@ -17,14 +15,9 @@ namespace com.garrarel.snowstorm.communication.contenttype
 	{
 		public ContentType(string headerRepresentation)
 		{
-			if (string.IsNullOrEmpty(headerRepresentation)) throw new ArgumentNullException("headerRepresentation");
-
 			this.HeaderRepresentation = headerRepresentation;
 		}
 
-		/// <summary>
-		/// The value of a Content-Type header.
-		/// </summary>
 		public string HeaderRepresentation { get; private set; }
 	}
 }

@@ -16,8 +16,7 @@ namespace com.garrarel.snowstorm.communication.driver
 {
 	/// <summary>
 	/// Holds the session and hands requests to channels and inbound messages to the
-	/// InboundMessageHandler. Subclasses decide when: the game calls Update() from its own loop,
-	/// and everything queued or dispatched runs on that thread.
+	/// InboundMessageHandler, on the thread that calls Update().
 	/// </summary>
 	public abstract class CommunicationDriverBase
 	{
@@ -26,11 +25,10 @@ namespace com.garrarel.snowstorm.communication.driver
 
 		protected CommunicationDriverBase(UpdateLoopDriverConfiguration configuration)
 		{
-			if (configuration == null) throw new ArgumentNullException(nameof(configuration));
 		}
 
 		/// <summary>
-		/// Set by the HTTP handshake on connect; sent again on the next one to keep the session.
+		/// Set by the HTTP handshake; sent again on the next one to keep the session.
 		/// </summary>
 		public Session Session { get; internal set; }
 
@@ -39,8 +37,6 @@ namespace com.garrarel.snowstorm.communication.driver
 		/// </summary>
 		public void QueueToUpdateLoop(Action action)
 		{
-			if (action == null) throw new ArgumentNullException(nameof(action));
-
 			lock (updateLoopQueue)
 			{
 				updateLoopQueue.Enqueue(action);
@@ -66,10 +62,6 @@ namespace com.garrarel.snowstorm.communication.driver
 
 		protected abstract void UpdateImpl();
 
-		/// <summary>
-		/// Caches a task for the request under a new sequence id and queues the request on the
-		/// channel; the response reaches the task's handlers during Update().
-		/// </summary>
 		public RequestTask<TRequest, TResponse> SendRequest<TRequest, TResponse>(TRequest request, AbstractChannel channel)
 			where TRequest : AbstractRequest
 			where TResponse : AbstractResponse
@@ -83,14 +75,11 @@ namespace com.garrarel.snowstorm.communication.driver
 			where TRequest : AbstractRequest
 			where TResponse : AbstractResponse
 		{
-			if (request == null) throw new ArgumentNullException(nameof(request));
-			if (channel == null) throw new ArgumentNullException(nameof(channel));
-
 			return new RequestTask<TRequest, TResponse>(request, SequenceId.GetNextId(), new StackTrace(1, true), channel);
 		}
 
 		/// <summary>
-		/// A task is cached only once it is sent, so one never sent leaves nothing behind.
+		/// A task is cached only once sent.
 		/// </summary>
 		internal void Send(RequestTask task)
 		{
@@ -99,7 +88,7 @@ namespace com.garrarel.snowstorm.communication.driver
 		}
 
 		/// <summary>
-		/// A driver message has no task: it is queued like a request and expects no response.
+		/// A driver message has no task and expects no response.
 		/// </summary>
 		internal void Send(DriverMessage message, AbstractChannel channel)
 		{

@@ -4,9 +4,6 @@ namespace System.Reflection
 {
 	public static class MethodInfoExtensions
 	{
-		/// <summary>
-		/// True when the member carries a T; attribute then holds it.
-		/// </summary>
 		public static bool IsDefined<T>(this MemberInfo member, ref T attribute, bool inherit) where T : Attribute
 		{
 			attribute = member.GetCustomAttribute<T>(inherit);
@@ -14,7 +11,7 @@ namespace System.Reflection
 		}
 
 		/// <summary>
-		/// The type of the parameter at index, or null when the method has no such parameter.
+		/// Null when the method has no such parameter.
 		/// </summary>
 		public static Type GetParameterTypeAt(this MethodInfo method, int index)
 		{
@@ -23,7 +20,7 @@ namespace System.Reflection
 		}
 
 		/// <summary>
-		/// "Void Name(Int32 a, String b)", with the declaring type before the name when asked.
+		/// "Void Name(Int32 a, String b)".
 		/// </summary>
 		public static string ToStringSignature(this MethodInfo method, bool withDeclaringType)
 		{

@@ -3,8 +3,7 @@ using System;
 namespace com.garrarel.snowstorm.communication.channel.exception
 {
 	/// <summary>
-	/// A handshake refused or unreadable; ErrorCode holds the status the server answered, 0 when
-	/// there was none.
+	/// ErrorCode holds the status the server answered, 0 when there was none.
 	/// </summary>
 	public abstract class AbstractHandshakeException : Exception
 	{

@@ -5,7 +5,7 @@ namespace System.Collections.Generic
 	public static class EnumerableExtensions
 	{
 		/// <summary>
-		/// "[a, b, [c, d]]" (nested sequences too, null as "null"), or one element a line.
+		/// "[a, b, [c, d]]", or one element a line.
 		/// </summary>
 		public static string ToStringElement(this IEnumerable elements, bool oneElementPerLine = false)
 		{
