@@ -30,7 +30,7 @@ namespace GameServer
                 }
             }
 
-            if (httpPort <= 0 || tcpPort <= 0 || host == null)
+            if (httpPort <= 0 || tcpPort <= 0)
             {
                 Console.Error.WriteLine(Usage);
                 return 1;

@@ -28,14 +28,6 @@ using Snowstorm.Serialization.Amf;
 
 namespace GameServer
 {
-    /// <summary>
-    /// POST /handshake answers token~host~tcpPort~timestamp~compression (the token sent, else a new
-    /// one). The TCP side takes the handshake lines, answers "200 OK" for a token issued here and
-    /// "401 Unauthorized" otherwise, then answers each RemoteProcedureRequest with a response whose
-    /// result holds the request's parameters and pushes a notification with the same values. With
-    /// a procedure list, any other procedure is answered with a UserException naming it. A heartbeat
-    /// frame is answered with one.
-    /// </summary>
     public sealed class StandInServer : IDisposable
     {
         private readonly string host;
@@ -48,14 +40,14 @@ namespace GameServer
         private HttpListener httpListener;
         private TcpListener tcpListener;
 
-        /// <param name="procedures">Procedures answered; null or empty answers every one.</param>
+        /// <param name="procedures">Procedures answered; empty answers every one.</param>
         public StandInServer(string host, int httpPort, int tcpPort, bool compression, ICollection<string> procedures)
         {
             this.host = host;
             this.httpPort = httpPort;
             this.tcpPort = tcpPort;
             this.compression = compression;
-            this.procedures = procedures != null && procedures.Count > 0 ? new HashSet<string>(procedures) : null;
+            this.procedures = procedures.Count > 0 ? new HashSet<string>(procedures) : null;
         }
 
         public void Start()
@@ -72,9 +64,6 @@ namespace GameServer
             StartThread(AcceptTcp);
         }
 
-        /// <summary>
-        /// Stops listening and drops every connection, as a server that goes away.
-        /// </summary>
         public void Dispose()
         {
             if (httpListener != null) httpListener.Close();
@@ -120,12 +109,6 @@ namespace GameServer
         {
             using (var response = context.Response)
             {
-                if (context.Request.HttpMethod != "POST" || context.Request.Url.AbsolutePath != SessionAuthenticator.HandshakePath)
-                {
-                    response.StatusCode = 404;
-                    return;
-                }
-
                 string body = new StreamReader(context.Request.InputStream).ReadToEnd();
                 string token = HttpUtility.ParseQueryString(body)["token"];
                 if (string.IsNullOrEmpty(token))
@@ -262,12 +245,6 @@ namespace GameServer
                 }
 
                 var request = codec.Deserialize(frame.MessageContent, null) as RemoteProcedureRequest;
-                if (request == null)
-                {
-                    Log.Warning("Ignored frame {0}: not a RemoteProcedureRequest.", frame);
-                    return;
-                }
-
                 Log.Debug("Received {0}", request);
                 if (server.procedures != null && !server.procedures.Contains(request.procedureName))
                 {
@@ -285,9 +262,8 @@ namespace GameServer
             }
 
             /// <summary>
-            /// The encoder reads only the sequence id and type of the outbound message, so the
-            /// request answered stands in as its carrier. Driver messages go uncompressed, as the
-            /// client sends them.
+            /// The encoder reads only the carrier's sequence id and type. Driver messages go
+            /// uncompressed, as the client sends them.
             /// </summary>
             private void Send(int sequenceId, AbstractRequest carrier, object payload, EMessageTypes type = EMessageTypes.ApplicationMessage)
             {
@@ -305,7 +281,7 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The client's codec, compressing any payload as it compresses requests.
+        /// Compresses any payload as the client compresses requests.
         /// </summary>
         private sealed class ServerCodec : AMFCodec
         {
