@@ -22,23 +22,10 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        internal bool m_Enabled = true;
         internal bool m_Awoken;
         internal bool m_Started;
 
-        /// <summary>Switching it runs OnEnable or OnDisable on an awake behaviour of an active object.</summary>
-        public bool enabled
-        {
-            get { return m_Enabled; }
-            set
-            {
-                if (m_Enabled == value)
-                    return;
-                m_Enabled = value;
-                if (m_Awoken && IsAlive(this) && gameObject.activeInHierarchy)
-                    Engine.Call(this, value ? "OnEnable" : "OnDisable");
-            }
-        }
+        public bool enabled { get; set; } = true;
     }
 
     public class MonoBehaviour : Behaviour

@@ -32,8 +32,7 @@ namespace UnityEngine
             {
                 if (m_Done || m_Wait is Coroutine || Time.frameCount <= m_Frame)
                     return false;
-                var operation = m_Wait as AsyncOperation;
-                return m_Wait is WaitForSeconds ? Engine.s_Time >= m_Until : operation == null || operation.isDone;
+                return !(m_Wait is WaitForSeconds) || Engine.s_Time >= m_Until;
             }
         }
     }
@@ -49,22 +48,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Finishes during the next frame step; yielded, it resumes the coroutine then.</summary>
+    /// <summary>Finishes at the start of the next frame step; yielded, it resumes the coroutine then.</summary>
     public class AsyncOperation
     {
-        readonly Action m_OnDone;
-
-        internal AsyncOperation(Action aOnDone)
-        {
-            m_OnDone = aOnDone;
-        }
-
-        public bool isDone { get; private set; }
-
-        internal void Complete()
-        {
-            m_OnDone();
-            isDone = true;
-        }
+        internal Action m_OnDone;
     }
 }

@@ -18,14 +18,13 @@ namespace UnityEngine
         static readonly List<AsyncOperation> s_Operations = new List<AsyncOperation>();
         static readonly List<Object> s_DestroyQueue = new List<Object>();
         static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
-        static readonly HashSet<string> s_EngineState = new HashSet<string> { "m_GameObject", "m_Awoken", "m_Started", "m_Parent", "m_Children", "m_Components", "m_DontDestroyOnLoad", "m_Instance" };
+        static readonly HashSet<string> s_EngineState = new HashSet<string> { "m_GameObject", "m_Awoken", "m_Started", "m_Parent", "m_Children", "m_Components", "m_DontDestroyOnLoad" };
 
         internal static double s_Time;
 
         /// <summary>
-        /// Runs one frame lasting aSeconds: Time advances (frameCount by one); pending scene loads
-        /// finish; Start runs on components not started yet, then Update on all; coroutines whose
-        /// wait is over resume; what Destroy was given is destroyed.
+        /// Runs one frame lasting aSeconds: scene loads finish, Start, Update, coroutines whose
+        /// wait is over, then what Destroy was given is destroyed.
         /// </summary>
         public static void Step(float aSeconds)
         {
@@ -36,7 +35,7 @@ namespace UnityEngine
             foreach (var operation in s_Operations.ToArray())
             {
                 s_Operations.Remove(operation);
-                operation.Complete();
+                operation.m_OnDone();
             }
 
             var behaviours = s_Behaviours.ToArray();
@@ -67,7 +66,7 @@ namespace UnityEngine
 
         static bool Runs(MonoBehaviour aBehaviour)
         {
-            return Object.IsAlive(aBehaviour) && aBehaviour.m_Awoken && aBehaviour.m_Enabled && aBehaviour.gameObject.activeInHierarchy;
+            return Object.IsAlive(aBehaviour) && aBehaviour.m_Awoken && aBehaviour.enabled && aBehaviour.gameObject.activeInHierarchy;
         }
 
         internal static void Register(GameObject aObject) { s_GameObjects.Add(aObject); }
@@ -113,7 +112,7 @@ namespace UnityEngine
                 aBehaviour.m_Awoken = true;
                 Call(aBehaviour, "Awake");
             }
-            if (Object.IsAlive(aBehaviour) && aBehaviour.m_Enabled && aBehaviour.gameObject.activeInHierarchy)
+            if (Object.IsAlive(aBehaviour) && aBehaviour.enabled && aBehaviour.gameObject.activeInHierarchy)
                 Call(aBehaviour, "OnEnable");
         }
 
@@ -129,7 +128,7 @@ namespace UnityEngine
                     Wake(behaviour);
                 else
                 {
-                    if (behaviour.m_Awoken && behaviour.m_Enabled)
+                    if (behaviour.m_Awoken && behaviour.enabled)
                         Call(behaviour, "OnDisable");
                     StopCoroutines(behaviour);
                 }
@@ -143,13 +142,6 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour aOwner, IEnumerator aRoutine)
         {
-            if (aRoutine == null)
-                throw new ArgumentNullException("routine");
-            if (!aOwner.gameObject.activeInHierarchy)
-            {
-                Debug.LogError("Coroutine couldn't be started because the game object '" + aOwner.name + "' is inactive!");
-                return null;
-            }
             var coroutine = new Coroutine(aOwner, aRoutine);
             s_Coroutines.Add(coroutine);
             Advance(coroutine);
@@ -159,11 +151,6 @@ namespace UnityEngine
         internal static Coroutine StartCoroutine(MonoBehaviour aOwner, string aMethodName, object[] aArguments)
         {
             var method = FindMethod(aOwner.GetType(), aMethodName, aArguments.Length);
-            if (method == null || !typeof(IEnumerator).IsAssignableFrom(method.ReturnType))
-            {
-                Debug.LogError("Coroutine '" + aMethodName + "' couldn't be started!");
-                return null;
-            }
             return StartCoroutine(aOwner, (IEnumerator)method.Invoke(aOwner, aArguments));
         }
 
@@ -227,7 +214,7 @@ namespace UnityEngine
 
         internal static AsyncOperation StartOperation(Action aOnDone)
         {
-            var operation = new AsyncOperation(aOnDone);
+            var operation = new AsyncOperation { m_OnDone = aOnDone };
             s_Operations.Add(operation);
             return operation;
         }
@@ -270,9 +257,7 @@ namespace UnityEngine
                 return;
             }
             var component = aObject as Component;
-            if (component is Transform)
-                Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
-            else if (component != null)
+            if (component != null)
                 DestroyComponent(component);
             else
                 aObject.m_Destroyed = true;
@@ -283,7 +268,7 @@ namespace UnityEngine
             var behaviour = aComponent as MonoBehaviour;
             if (behaviour != null)
             {
-                if (behaviour.m_Awoken && behaviour.m_Enabled && behaviour.gameObject.activeInHierarchy)
+                if (behaviour.m_Awoken && behaviour.enabled && behaviour.gameObject.activeInHierarchy)
                     Call(behaviour, "OnDisable");
                 StopCoroutines(behaviour);
                 if (behaviour.m_Awoken)
@@ -298,8 +283,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Instantiate: a GameObject is copied with its components and children, another object
-        /// alone. The engine's own fields are copied (lists and arrays as copies), references into
-        /// the copied objects point to the copies. The copy wakes when it is active.
+        /// alone. The engine's own fields are copied (arrays as copies), references into the
+        /// copied objects point to the copies. The copy wakes when it is active.
         /// </summary>
         internal static Object Clone(Object aOriginal)
         {
@@ -373,14 +358,6 @@ namespace UnityEngine
                     for (int i = 0; i < array.Length; i++)
                         array.SetValue(Copy(array.GetValue(i), aMap), i);
                 return array;
-            }
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-            {
-                var list = (IList)Activator.CreateInstance(type, aValue);
-                if (!type.GetGenericArguments()[0].IsValueType)
-                    for (int i = 0; i < list.Count; i++)
-                        list[i] = Copy(list[i], aMap);
-                return list;
             }
             return aValue;
         }

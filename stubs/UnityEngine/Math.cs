@@ -104,8 +104,6 @@ namespace UnityEngine
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
             double length = Math.Sqrt(axis.x * axis.x + axis.y * axis.y + axis.z * axis.z);
-            if (length == 0)
-                return identity;
             double half = angle * Math.PI / 360.0, s = Math.Sin(half) / length;
             return new Quaternion((float)(axis.x * s), (float)(axis.y * s), (float)(axis.z * s), (float)Math.Cos(half));
         }
@@ -113,7 +111,7 @@ namespace UnityEngine
         public static Quaternion Inverse(Quaternion q)
         {
             float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
-            return n == 0 ? q : new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
+            return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
         }
 
         public static Quaternion operator *(Quaternion a, Quaternion b)
@@ -136,24 +134,10 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Only handed to Gizmos, which draw nothing, so it keeps no values.</summary>
     public struct Matrix4x4
     {
-        public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
-
-        /// <summary>Translation, then rotation, then scale: p' = pos + q * (s * p).</summary>
-        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            var x = q * new Vector3(s.x, 0f, 0f);
-            var y = q * new Vector3(0f, s.y, 0f);
-            var z = q * new Vector3(0f, 0f, s.z);
-            return new Matrix4x4
-            {
-                m00 = x.x, m01 = y.x, m02 = z.x, m03 = pos.x,
-                m10 = x.y, m11 = y.y, m12 = z.y, m13 = pos.y,
-                m20 = x.z, m21 = y.z, m22 = z.z, m23 = pos.z,
-                m33 = 1f,
-            };
-        }
+        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) { return new Matrix4x4(); }
     }
 
     public struct Bounds

@@ -1,7 +1,5 @@
 // Stand-in for the engine's UnityEngine.Object: a named engine object; once destroyed it compares
 // equal to null and converts to false. Instantiate clones, Destroy waits for the end of the frame.
-using System;
-
 namespace UnityEngine
 {
     public enum HideFlags
@@ -30,16 +28,13 @@ namespace UnityEngine
         /// </summary>
         public static Object Instantiate(Object original)
         {
-            if (!IsAlive(original))
-                throw new ArgumentException("The Object you want to instantiate is null.");
             return Engine.Clone(original);
         }
 
         /// <summary>Destroys the object at the end of the current frame step.</summary>
         public static void Destroy(Object obj)
         {
-            if (IsAlive(obj))
-                Engine.QueueDestroy(obj);
+            Engine.QueueDestroy(obj);
         }
 
         public static void DestroyImmediate(Object obj)

@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public class Mesh : Object
     {
-        /// <summary>No geometry, so no sub-meshes until one is set.</summary>
         public int subMeshCount { get; set; }
 
         public Bounds bounds { get; }
@@ -28,12 +27,11 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material[] m_Materials = new Material[0];
-        Material m_Instance;
 
         public Material[] sharedMaterials
         {
             get { return (Material[])m_Materials.Clone(); }
-            set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); }
+            set { m_Materials = (Material[])value.Clone(); }
         }
 
         public Material sharedMaterial
@@ -47,32 +45,16 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>
-        /// This renderer's own copy of its first material, made on first use; the copy keeps the
-        /// same Shader object.
-        /// </summary>
-        public Material material
-        {
-            get
-            {
-                var shared = sharedMaterial;
-                if (shared != null && !ReferenceEquals(shared, m_Instance))
-                {
-                    m_Instance = (Material)Instantiate(shared);
-                    m_Instance.name = shared.name + " (Instance)";
-                    m_Materials[0] = m_Instance;
-                }
-                return sharedMaterial;
-            }
-        }
+        /// <summary>The first material (the engine would hand out a copy sharing its Shader).</summary>
+        public Material material { get { return sharedMaterial; } }
 
-        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
+        public Rendering.ShadowCastingMode shadowCastingMode { get; set; }
 
-        public bool receiveShadows { get; set; } = true;
+        public bool receiveShadows { get; set; }
 
-        public bool useLightProbes { get; set; } = true;
+        public bool useLightProbes { get; set; }
 
-        public Rendering.ReflectionProbeUsage reflectionProbeUsage { get; set; } = Rendering.ReflectionProbeUsage.BlendProbes;
+        public Rendering.ReflectionProbeUsage reflectionProbeUsage { get; set; }
     }
 
     public class MeshRenderer : Renderer
@@ -81,10 +63,6 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        Material()
-        {
-        }
-
         public Material(Shader shader)
         {
             this.shader = shader;
@@ -137,12 +115,10 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode
     {
         Off = 0,
-        On = 1,
     }
 
     public enum ReflectionProbeUsage
     {
         Off = 0,
-        BlendProbes = 1,
     }
 }

@@ -12,10 +12,6 @@ namespace UnityEngine
         Quaternion m_LocalRotation = Quaternion.identity;
         Vector3 m_LocalScale = Vector3.one;
 
-        internal Transform()
-        {
-        }
-
         /// <summary>Set by every change of the transform; only the user clears it.</summary>
         public bool hasChanged { get; set; } = true;
 
@@ -70,7 +66,6 @@ namespace UnityEngine
             var p = position;
             var r = rotation;
             var s = lossyScale;
-            bool wasActive = gameObject.activeInHierarchy;
             if ((object)m_Parent != null)
                 m_Parent.m_Children.Remove(this);
             m_Parent = parent;
@@ -83,8 +78,6 @@ namespace UnityEngine
                 localScale = (object)parent == null ? s : Vector3.Divide(s, parent.lossyScale);
             }
             hasChanged = true;
-            if (wasActive != gameObject.activeInHierarchy)
-                Engine.ActivationChanged(gameObject, !wasActive);
         }
 
         /// <summary>Rotates by angle degrees about the world axis through point.</summary>
