@@ -2,14 +2,11 @@
 // advances their time and stops an animation after its duration. It draws nothing.
 using System.Collections.Generic;
 using UnityEngine;
-using BelmeZa.Logging;
 
 namespace BelmeZa
 {
 	public class MovieClipSystem : MonoBehaviour
 	{
-		static TaggedLogger m_Logger = TaggedLogger.Get (typeof(MovieClipSystem).ToString ());
-
 		//!< selection of a skeleton
 		public struct SkeletonInfo
 		{
@@ -70,14 +67,10 @@ namespace BelmeZa
 		public void EnableSkeleton (ushort skeletonId)	{ m_Skeletons[skeletonId].enabled = true; }
 		public void DisableSkeleton (ushort skeletonId)	{ m_Skeletons[skeletonId].enabled = false; }
 
-		//!< id of the shader with that name, added on first use; aReload looks the shader up again
+		//!< id of the shader with that name, added on first use
 		public int InitShaders (string aName, bool aReload)
 		{
 			int id = m_Shaders.IndexOf (aName);
-			if (id >= 0 && !aReload)
-				return id;
-			if (FindShader (aName, ShaderZTest.Always, ShaderType.Basic, ShaderBlend.Add) == null)
-				m_Logger.LogFormat (LogType.Error, this, "No shader '{0}'.", aName);
 			if (id < 0)
 			{
 				id = m_Shaders.Count;
@@ -114,8 +107,7 @@ namespace BelmeZa
 
 		void Update ()
 		{
-			if (Application.isPlaying)
-				Advance (Time.deltaTime);
+			Advance (Time.deltaTime);
 		}
 
 		void Advance (float aTime)
