@@ -34,11 +34,11 @@ namespace BelmeZa.Logging
             UnityEngine.Debug.LogError(Tagged(aMessage), aContext);
         }
 
-        /// <summary>Formats the message, then logs it at aType's level (Exception as an error).</summary>
+        /// <summary>Formats the message, then logs it at aType's level.</summary>
         public void LogFormat(LogType aType, Object aContext, string aFormat, params object[] aArgs)
         {
             var message = string.Format(aFormat, aArgs);
-            if (aType == LogType.Error || aType == LogType.Exception)
+            if (aType == LogType.Error)
             {
                 LogError(message, aContext);
             }

@@ -40,22 +40,12 @@ namespace OptimizedSerialization
 
         public static void Write(BinaryWriter aOutput, T aValue)
         {
-            Check();
             s_Write(aOutput, aValue);
         }
 
         public static void Read(BinaryReader aInput, out T aValue)
         {
-            Check();
             aValue = (T)s_Read(aInput);
-        }
-
-        static void Check()
-        {
-            if (s_Write == null)
-            {
-                throw new NotSupportedException("OptzSerializer does not handle " + typeof(T) + ".");
-            }
         }
     }
 
