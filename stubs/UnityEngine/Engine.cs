@@ -296,10 +296,7 @@ namespace UnityEngine
             else
                 map[aOriginal] = root = (Object)Activator.CreateInstance(aOriginal.GetType(), true);
             foreach (var pair in map)
-            {
                 CopyFields(pair.Key, pair.Value, map);
-                pair.Value.hideFlags = pair.Key.hideFlags;
-            }
             root.name = aOriginal.name + "(Clone)";
             if (go != null && go.activeInHierarchy)
                 ActivationChanged((GameObject)root, true);

@@ -43,12 +43,10 @@ namespace UnityEngine
                 Engine.DestroyNow(obj);
         }
 
-        /// <summary>Keeps the object's root GameObject when a scene is loaded.</summary>
+        /// <summary>Keeps the root GameObject when a scene is loaded.</summary>
         public static void DontDestroyOnLoad(Object target)
         {
-            var go = target is Component ? ((Component)target).gameObject : target as GameObject;
-            if (go != null)
-                go.transform.Root.gameObject.m_DontDestroyOnLoad = true;
+            ((GameObject)target).m_DontDestroyOnLoad = true;
         }
 
         public static bool operator ==(Object x, Object y)

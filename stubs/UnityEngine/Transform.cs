@@ -20,8 +20,6 @@ namespace UnityEngine
             get { return m_Parent; }
         }
 
-        internal Transform Root { get { return (object)m_Parent == null ? this : m_Parent.Root; } }
-
         public Vector3 localPosition
         {
             get { return m_LocalPosition; }
