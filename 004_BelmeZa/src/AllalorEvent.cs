@@ -31,9 +31,6 @@ namespace BelmeZa
         }
     }
 
-    /// <summary>
-    /// AllalorEvent with one argument.
-    /// </summary>
     public struct AllalorEvent<T>
     {
         Action<T> m_Listeners;
@@ -59,9 +56,6 @@ namespace BelmeZa
         }
     }
 
-    /// <summary>
-    /// AllalorEvent with two arguments.
-    /// </summary>
     public struct AllalorEvent<T1, T2>
     {
         Action<T1, T2> m_Listeners;

@@ -8,9 +8,6 @@ namespace BelmeZa
     /// </summary>
     public class UnityBehaviour : MonoBehaviour
     {
-        /// <summary>
-        /// Coroutines started on this component end with it.
-        /// </summary>
         protected void OnDestroy()
         {
             StopAllCoroutines();
