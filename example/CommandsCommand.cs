@@ -6,9 +6,8 @@ using UnityEngine;
 namespace Example
 {
     /// <summary>
-    /// `commands name[=skip|=fail] ...`: queues one command per argument in a CommandQueue and
-    /// plays the engine: each command that runs completes one frame later (with failure for
-    /// =fail); =skip gives a condition that is false. Prints what runs, when, and the outcome.
+    /// `commands name[=skip|=fail] ...`: queues one command per argument; each command that runs
+    /// completes one frame later (failing for =fail); =skip gives a false condition.
     /// </summary>
     public static class CommandsCommand
     {

@@ -8,10 +8,8 @@ namespace Example
 {
     /// <summary>
     /// `movieclip skeleton skin animation [feature ...]`: plays the engine, the editor and the game's
-    /// build: a MovieClipAsset whose library has skeletons cat (skin grey; idle) and hero (skins red,
-    /// blue; idle 0.5 s once, walk 1 s twice; features hat = 3, glasses = 4), reached through an RData.
-    /// A MovieClip with the names from the command line is validated and previewed in edit mode, then
-    /// started in play mode, where it hands over to a RuntimeMovieClip that plays to the end.
+    /// build (a MovieClipAsset with the Library() below, reached through an RData). The MovieClip is
+    /// validated and previewed in edit mode, then in play mode hands over to a RuntimeMovieClip.
     /// </summary>
     public static class MovieClipCommand
     {

@@ -9,13 +9,10 @@ using Quality = BelmeZa.QualitySettings;
 namespace Example
 {
     /// <summary>
-    /// `quality <device speed> <target fps> [step...]`: plays the engine of a device that runs a
-    /// frame in (1 + quality level / 4) * (1 + crowd / 10) / speed seconds (crowd: the objects the
-    /// game's tester generated), and the game: a QualityManager with four settings and the tester
-    /// below, and a hero object with MeshQuality and ShaderQuality. The steps (default: calibrate
-    /// saturate) are: calibrate, calibrate! (forced), force=N, stop (a forced calibration stopped
-    /// after 30 frames), saturate, saturate! (forced), fresh (forget the saved profile first). The
-    /// profile is kept in the temp folder, so a second run reuses what the first one measured.
+    /// `quality <device speed> <target fps> [step...]` (steps as in the README; stop is a forced
+    /// calibration stopped after 30 frames): the engine runs a frame in
+    /// (1 + quality level / 4) * (1 + crowd / 10) / speed seconds, crowd being the objects the
+    /// game's tester generated.
     /// </summary>
     public static class QualityCommand
     {

@@ -13,12 +13,9 @@ using UnityEngine.SceneManagement;
 namespace Example
 {
     /// <summary>
-    /// `resources <asset path> [<path to load>] [<scene>]`: plays the engine and the game's build:
-    /// a GameObject at the asset path (a Resources path: folders/name) in the engine's resources
-    /// and an RDataConfig giving it a GUID. Then loads the path to load (by default the asset path) through RData (a coroutine,
-    /// then target, twice to share the cache, then Dispose twice), through
-    /// IglooResourceLoadingWrapper (with and without ForceBypassIgloo), shows an empty RData's
-    /// availability, and loads the scene with Data.LoadLevel when one is given.
+    /// `resources <asset path> [<path to load>] [<scene>]`: plays the engine and the game's build
+    /// (a GameObject at the asset path, folders/name, and an RDataConfig giving it a GUID), then
+    /// loads the path to load (by default the asset path) as the README describes.
     /// </summary>
     public static class ResourcesCommand
     {
