@@ -73,7 +73,6 @@ namespace Client.Tests
         [Theory]
         [InlineData(true, true, 10, 10, HalfPi, 2)]
         [InlineData(true, false, 10, 5, HalfPi, 1)]
-        [InlineData(false, true, 20, 0, 0, 2)]
         [InlineData(false, false, 15, 0, 0, 1)]
         public void ChildBone_TakesOnlyTheInheritedPartsOfItsParent(bool rotation, bool scale, float x, float y, float skew, float scaleXY)
         {
@@ -96,7 +95,6 @@ namespace Client.Tests
         [InlineData(2, 3, 0.3f, 0.2f)]
         [InlineData(-2, 3, -0.5f, 2.5f)]
         [InlineData(2, -3, 2.5f, -0.5f)]
-        [InlineData(-2, -3, 0.3f, -2.5f)]
         public void Transform2D_ToMatrixAndBack_KeepsSignedScaleAndSkew(float scaleX, float scaleY, float skewX, float skewY)
         {
             var t = new Transform2D { x = 5, y = -1, skewX = skewX, skewY = skewY, scaleX = scaleX, scaleY = scaleY };

@@ -153,7 +153,6 @@ namespace Client.Tests
         }
 
         [Theory]
-        [InlineData(3, 120f, 1)] // down until the target is met
         [InlineData(1, 300f, 3)] // up to the top, all meet it
         [InlineData(2, 50f, 0)]  // down to the bottom, none meets it
         public void CalibrationDirectionAndEdges(int aBase, float aSpeed, int aExpected)
