@@ -1,7 +1,5 @@
 // Stand-in for the engine's UnityEngine.Object: a named engine object; once destroyed it compares
 // equal to null and converts to false. Instantiate clones, Destroy waits for the end of the frame.
-using System;
-
 namespace UnityEngine
 {
     public enum HideFlags
@@ -30,16 +28,13 @@ namespace UnityEngine
         /// </summary>
         public static Object Instantiate(Object original)
         {
-            if (!IsAlive(original))
-                throw new ArgumentException("The Object you want to instantiate is null.");
             return Engine.Clone(original);
         }
 
         /// <summary>Destroys the object at the end of the current frame step.</summary>
         public static void Destroy(Object obj)
         {
-            if (IsAlive(obj))
-                Engine.QueueDestroy(obj);
+            Engine.QueueDestroy(obj);
         }
 
         public static void DestroyImmediate(Object obj)
@@ -48,12 +43,10 @@ namespace UnityEngine
                 Engine.DestroyNow(obj);
         }
 
-        /// <summary>Keeps the object's root GameObject when a scene is loaded.</summary>
+        /// <summary>Keeps the root GameObject when a scene is loaded.</summary>
         public static void DontDestroyOnLoad(Object target)
         {
-            var go = target is Component ? ((Component)target).gameObject : target as GameObject;
-            if (go != null)
-                go.transform.Root.gameObject.m_DontDestroyOnLoad = true;
+            ((GameObject)target).m_DontDestroyOnLoad = true;
         }
 
         public static bool operator ==(Object x, Object y)
