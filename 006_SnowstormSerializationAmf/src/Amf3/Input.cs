@@ -11,10 +11,9 @@ using allalor.common.typeregistry;
 namespace Snowstorm.Serialization.Amf.Amf3
 {
     /// <summary>
-    /// Reads what Output writes. Objects (dates, arrays, vectors, byte arrays, dictionaries
-    /// included), strings and class traits each have their own reference table, filled in the
-    /// order Output fills its own. amf3_mode counts nesting depth as in Output: only at depth zero
-    /// does a 0x11 marker precede a value.
+    /// Reads what Output writes, filling the object, string and trait tables in Output's order.
+    /// amf3_mode counts nesting depth as in Output: only at depth zero does a 0x11 marker precede
+    /// a value.
     /// </summary>
     public class Input : BaseInput, IInput
     {
@@ -37,9 +36,6 @@ namespace Snowstorm.Serialization.Amf.Amf3
             amf3_mode = 0;
         }
 
-        /// <summary>
-        /// Mirrors Output.enforceAMF3: above depth zero no 0x11 marker is expected.
-        /// </summary>
         public void enforceAMF3()
         {
             amf3_mode++;
@@ -60,9 +56,6 @@ namespace Snowstorm.Serialization.Amf.Amf3
             return readDataType(marker);
         }
 
-        /// <summary>
-        /// Maps a wire marker to its DataTypes tag.
-        /// </summary>
         public byte readDataType(byte dataType)
         {
             lastMarker = dataType;
@@ -105,7 +98,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
         }
 
         /// <summary>
-        /// An integer value: 29 bits, sign-extended (0x1FFFFFFF reads as -1).
+        /// 29 bits, sign-extended (0x1FFFFFFF reads as -1).
         /// </summary>
         public int readInteger(Type target)
         {
@@ -114,8 +107,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
         }
 
         /// <summary>
-        /// Unsigned 29-bit integer as Output.putInteger writes it: up to three 7-bit groups, then a
-        /// full fourth byte.
+        /// As Output.putInteger writes it: up to three 7-bit groups, then a full fourth byte.
         /// </summary>
         protected int getInteger()
         {
@@ -133,8 +125,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
         }
 
         /// <summary>
-        /// Mirrors Output.putString: header index &lt;&lt; 1 for a string seen before, else
-        /// (byteLength &lt;&lt; 1) | 1 and the bytes. The empty string never enters the table.
+        /// Mirrors Output.putString; the empty string never enters the table.
         /// </summary>
         public string getString()
         {
@@ -182,10 +173,6 @@ namespace Snowstorm.Serialization.Amf.Amf3
             return date;
         }
 
-        /// <summary>
-        /// Dense array. Its elements take the target's element type when the target is an array,
-        /// else object.
-        /// </summary>
         public object readArray(Deserializer deserializer, Type target)
         {
             int header = getInteger();
@@ -212,7 +199,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
         }
 
         /// <summary>
-        /// AMF3 has no map of its own; an anonymous or typed object is read instead.
+        /// AMF3 has no map of its own.
         /// </summary>
         public object readMap(Deserializer deserializer, Type target)
         {
@@ -220,10 +207,8 @@ namespace Snowstorm.Serialization.Amf.Amf3
         }
 
         /// <summary>
-        /// Object reference, trait reference ((refId &lt;&lt; 2) | 1) or inline traits: externalizable
-        /// (7) or sealed ((count &lt;&lt; 4) | 3, 0x08 added when dynamic). Every inline trait takes
-        /// a slot, an externalizable's too. A class name nothing registered gives an ASObject
-        /// holding that name and the members.
+        /// Every inline trait takes a slot, an externalizable's too. A class name nothing
+        /// registered gives an ASObject.
         /// </summary>
         public object readObject(Deserializer deserializer, Type target)
         {
@@ -295,8 +280,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
         }
 
         /// <summary>
-        /// The sealed member names, then for a dynamic trait the names read after each value up to
-        /// the empty one.
+        /// The sealed names, then for a dynamic trait the names read after each value up to "".
         /// </summary>
         private IEnumerable<string> MemberNames(ClassReference cr)
         {
@@ -338,7 +322,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
         }
 
         /// <summary>
-        /// Reads a vector header and fixed flag; returns -1 (and sets reference) for a reference.
+        /// -1 (and sets reference) for a reference.
         /// </summary>
         private int getVectorLength(out object reference)
         {
@@ -395,8 +379,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
         }
 
         /// <summary>
-        /// A registered element class gives a List of that type; any other gives an ASObjectList
-        /// carrying the name.
+        /// An unregistered element class gives an ASObjectList carrying the name.
         /// </summary>
         public IList readVectorObject()
         {
@@ -436,10 +419,8 @@ namespace Snowstorm.Serialization.Amf.Amf3
         }
 
         /// <summary>
-        /// Converts a read value to the type of the field, property or element it goes to: numbers
-        /// between numeric types, enums from names or numbers, lists, arrays and dictionaries
-        /// element by element, an interface or abstract target as a List or Dictionary of its
-        /// generic arguments. A container reached twice gives the same converted instance.
+        /// Converts a read value to the type it goes to; an interface or abstract target is made a
+        /// List or Dictionary of its generic arguments.
         /// </summary>
         private object ConvertTo(object value, Type target)
         {
@@ -448,10 +429,6 @@ namespace Snowstorm.Serialization.Amf.Amf3
                 return value;
             }
             Type type = Nullable.GetUnderlyingType(target) ?? target;
-            if (type.IsInstanceOfType(value))
-            {
-                return value;
-            }
             if (type.IsEnum)
             {
                 return value is string
@@ -486,8 +463,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
             }
             else if (typeof(IList).IsAssignableFrom(type) && value is IList && !type.IsAbstract)
             {
-                Type[] args = type.GetGenericArguments();
-                Type elementType = args.Length == 1 ? args[0] : typeof(object);
+                Type elementType = generic.Length == 1 ? generic[0] : typeof(object);
                 var list = (IList)Activator.CreateInstance(type);
                 foreach (object item in (IList)value)
                 {
@@ -497,9 +473,8 @@ namespace Snowstorm.Serialization.Amf.Amf3
             }
             else if (typeof(IDictionary).IsAssignableFrom(type) && value is IDictionary && !type.IsAbstract)
             {
-                Type[] args = type.GetGenericArguments();
-                Type keyType = args.Length == 2 ? args[0] : typeof(object);
-                Type valueType = args.Length == 2 ? args[1] : typeof(object);
+                Type keyType = generic.Length == 2 ? generic[0] : typeof(object);
+                Type valueType = generic.Length == 2 ? generic[1] : typeof(object);
                 var dict = (IDictionary)Activator.CreateInstance(type);
                 var entries = ((IDictionary)value).GetEnumerator();
                 while (entries.MoveNext())
