@@ -1,7 +1,6 @@
 // Replacement for FullSerializer's fsJsonParser and fsJsonPrinter (outside code): JSON text is read
 // and written by System.Text.Json.
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.Encodings.Web;
@@ -90,9 +89,7 @@ namespace FullSerializer
             }
             else if (value is bool) writer.WriteBooleanValue((bool)value);
             else if (value is long) writer.WriteNumberValue((long)value);
-            // JSON has no NaN or infinity: those go as strings, which the serializer reads back.
-            else if (value is double && double.IsFinite((double)value)) writer.WriteNumberValue((double)value);
-            else if (value is double) writer.WriteStringValue(((double)value).ToString("R", CultureInfo.InvariantCulture));
+            else if (value is double) writer.WriteNumberValue((double)value);
             else if (value is string) writer.WriteStringValue((string)value);
             else writer.WriteNullValue();
         }

@@ -177,7 +177,7 @@ namespace FullSerializer
                 foreach (DictionaryEntry entry in (IDictionary)instance)
                 {
                     result += TrySerialize(keyValue[1], entry.Value, out item);
-                    entries[KeyToString(entry.Key)] = item;
+                    entries[Convert.ToString(entry.Key, Invariant)] = item;
                 }
                 data = new fsData(entries);
                 return result;
@@ -322,7 +322,6 @@ namespace FullSerializer
             return type;
         }
 
-        /// <summary>An interface or abstract type is filled as the given default collection type.</summary>
         private static Type Concrete(Type type, Type fallback)
         {
             return type.IsInterface || type.IsAbstract ? fallback : type;
@@ -362,17 +361,14 @@ namespace FullSerializer
             return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime);
         }
 
-        /// <summary>The key and value types of a generic dictionary type, else null.</summary>
         private static Type[] DictionaryTypes(Type type)
         {
             var generic = type.IsInterface && type.IsGenericType ? new[] { type } : new Type[0];
             var dictionary = generic.Concat(type.GetInterfaces()).FirstOrDefault(candidate => candidate.IsGenericType
-                && (candidate.GetGenericTypeDefinition() == typeof(IDictionary<,>)
-                    || candidate.GetGenericTypeDefinition() == typeof(IReadOnlyDictionary<,>)));
+                && candidate.GetGenericTypeDefinition() == typeof(IDictionary<,>));
             return dictionary == null ? null : dictionary.GetGenericArguments();
         }
 
-        /// <summary>The element type of an array or collection type, else null.</summary>
         private static Type ElementType(Type type)
         {
             if (type.IsArray) return type.GetElementType();
@@ -386,7 +382,7 @@ namespace FullSerializer
         private static fsData WriteScalar(object value)
         {
             if (value is bool || value is string) return new fsData(value);
-            if (value is char || value is Enum) return new fsData(value.ToString());
+            if (value is Enum) return new fsData(value.ToString());
             if (value is DateTime) return new fsData(((DateTime)value).ToString("o", Invariant));
             // Through its shortest text, so 0.1f is written as 0.1 rather than 0.10000000149011612.
             if (value is float) return new fsData(double.Parse(((float)value).ToString("R", Invariant), Invariant));
@@ -400,23 +396,14 @@ namespace FullSerializer
             var text = value as string;
             if (type == typeof(string)) return text;
             if (type == typeof(bool)) return value as bool?;
-            if (type == typeof(char)) return text != null && text.Length == 1 ? (object)text[0] : null;
             if (type == typeof(DateTime)) return text != null ? (object)DateTime.Parse(text, Invariant, DateTimeStyles.RoundtripKind) : null;
             object parsed;
             if (type.IsEnum && text != null) return Enum.TryParse(type, text, out parsed) ? parsed : null;
             if (type.IsEnum) return value is long ? Enum.ToObject(type, (long)value) : null;
             bool floating = type == typeof(float) || type == typeof(double) || type == typeof(decimal);
-            if (floating && text != null) return Convert.ChangeType(double.Parse(text, Invariant), type, Invariant);
             if (value is long || floating && value is double || value is double && (double)value == Math.Floor((double)value))
                 return Convert.ChangeType(value, type, Invariant);
             return null;
-        }
-
-        private static string KeyToString(object key)
-        {
-            var type = key.GetType();
-            if (!IsScalar(type) || type == typeof(DateTime)) throw new NotSupportedException("dictionary key of type " + type);
-            return Convert.ToString(key, Invariant);
         }
 
         private static object KeyFromString(string key, Type type)
