@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using allalor.common.patterns;
 using com.garrarel.entitysystem.prefab.adaptor;
@@ -20,18 +19,12 @@ namespace com.garrarel.entitysystem.prefab
 
         public void AddAdaptor(IPrefabAdaptor adaptor)
         {
-            if(adaptor == null)
-                throw new ArgumentNullException("adaptor");
-
             if(!adaptors.Contains(adaptor))
                 adaptors.Add(adaptor);
         }
 
         public void RemoveAdaptor(IPrefabAdaptor adaptor)
         {
-            if(adaptor == null)
-                throw new ArgumentNullException("adaptor");
-
             adaptors.Remove(adaptor);
         }
 

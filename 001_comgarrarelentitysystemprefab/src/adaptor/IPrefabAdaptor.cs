@@ -1,6 +1,3 @@
-using System;
-using com.garrarel.entitysystem.entity;
-
 namespace com.garrarel.entitysystem.prefab.adaptor
 {
     /// <summary>
@@ -8,18 +5,6 @@ namespace com.garrarel.entitysystem.prefab.adaptor
     /// </summary>
     public interface IPrefabAdaptor
     {
-        void AddPrefab(IEntity prefab);
-
-        IEntity GetPrefab(string prefabName);
-
-        bool HasPrefab(IEntity prefab);
-
         bool HasPrefab(string prefabName);
-
-        void RemovePrefab(IEntity prefab);
-
-        void RemovePrefab(string prefabName);
-
-        Type PrefabType { get; }
     }
 }
