@@ -16,14 +16,11 @@ namespace BelmeZa
 		flagInheritScale	= 1 << 1,
 	}
 
-	//!< AnimData flags: which optional values are valid
+	//!< AnimData flags
 	[System.Flags]
 	public enum AnimDataFlag : byte
 	{
 		flagAutoTween		= 1 << 0,
-		enableFadeTime		= 1 << 1,
-		enableTweanEasing	= 1 << 2,
-		enableScale			= 1 << 3,
 	}
 
 	//!< FrameData flags
@@ -33,10 +30,6 @@ namespace BelmeZa
 		flagTweenScale		= 1 << 0,
 		flagVisible			= 1 << 1,
 		flagIdentity		= 1 << 2,
-		autoTween			= 1 << 3,
-		hideSlot			= 1 << 4,
-		enableScaleOffset	= 1 << 5,
-		enableZOrder		= 1 << 6,
 	}
 
 	//!< MovieClip options

@@ -338,42 +338,29 @@ namespace Snowstorm.Serialization.Amf.Amf3
 
         public List<int> readVectorInt()
         {
-            object reference;
-            int len = getVectorLength(out reference);
-            if (len < 0) return (List<int>)reference;
-            var list = new List<int>(len);
-            storeReference(list);
-            amf3_mode++;
-            getInteger(); // fixed
-            for (int i = 0; i < len; i++) list.Add(bufReader.ReadInt32());
-            amf3_mode--;
-            return list;
+            return readVector(bufReader.ReadInt32);
         }
 
         public List<long> readVectorUInt()
         {
-            object reference;
-            int len = getVectorLength(out reference);
-            if (len < 0) return (List<long>)reference;
-            var list = new List<long>(len);
-            storeReference(list);
-            amf3_mode++;
-            getInteger(); // fixed
-            for (int i = 0; i < len; i++) list.Add(bufReader.ReadUInt32());
-            amf3_mode--;
-            return list;
+            return readVector(() => (long)bufReader.ReadUInt32());
         }
 
         public List<double> readVectorNumber()
         {
+            return readVector(bufReader.ReadDouble);
+        }
+
+        private List<T> readVector<T>(Func<T> readElement)
+        {
             object reference;
             int len = getVectorLength(out reference);
-            if (len < 0) return (List<double>)reference;
-            var list = new List<double>(len);
+            if (len < 0) return (List<T>)reference;
+            var list = new List<T>(len);
             storeReference(list);
             amf3_mode++;
             getInteger(); // fixed
-            for (int i = 0; i < len; i++) list.Add(bufReader.ReadDouble());
+            for (int i = 0; i < len; i++) list.Add(readElement());
             amf3_mode--;
             return list;
         }
