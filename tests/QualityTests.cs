@@ -132,17 +132,21 @@ namespace Client.Tests
             // Under the tester's load: 125, 83, 71 and 56 fps.
             m_Speed = 150f;
             var manager = NewManager(1);
+            // The forced run is started by an End listener, in the frame the first run disposes its tester.
+            int level = -1;
+            Action<int, Quality> again = null;
+            again = (q, s) =>
+            {
+                QualityManager.OnQualityTestEnd -= again;
+                level = EngineQuality.GetQualityLevel();
+                m_Speed = 100f; // 83, 56, 48, 37 fps
+                manager.StartQualityCalibration(true);
+            };
+            QualityManager.OnQualityTestEnd += again;
             manager.StartQualityCalibration();
-            RunUntil("end 2");
-            Assert.Equal(new[] { "begin", "1", "2", "3", "2", "end 2" }, m_Events);
-            Assert.Equal(3, EngineQuality.GetQualityLevel());
-            Assert.Equal(3, Tester.s_Tests);
-
-            m_Speed = 100f; // 83, 56, 48, 37 fps
-            m_Events.Clear();
-            manager.StartQualityCalibration(true);
             RunUntil("end 0");
-            Assert.Equal(new[] { "begin", "1", "0", "end 0" }, m_Events);
+            Assert.Equal(new[] { "begin", "1", "2", "3", "2", "end 2", "begin", "1", "0", "end 0" }, m_Events);
+            Assert.Equal(3, level);
             Assert.Empty(s_Load.FindAll(o => o != null));
 
             m_Speed = 1000f;
@@ -196,11 +200,18 @@ namespace Client.Tests
         {
             m_Speed = aSpeed;
             var manager = NewManager(0);
+            // The forced run is started by an End listener, in the frame the first run disposes its saturator.
+            Action<int> again = null;
+            again = n =>
+            {
+                QualityManager.OnFpsSaturationTestEnd -= again;
+                manager.SaturateFPS(null, true);
+            };
+            QualityManager.OnFpsSaturationTestEnd += again;
             manager.SaturateFPS();
             RunUntil("saturation " + aExpected);
-            Assert.Equal(new[] { "saturation", "saturation " + aExpected }, m_Events);
+            Assert.Equal(new[] { "saturation", "saturation " + aExpected, "saturation" }, m_Events);
             m_Events.Clear();
-            manager.SaturateFPS(null, true);
             RunUntil("saturation " + aExpected);
             Assert.Empty(s_Load.FindAll(o => o != null));
 

@@ -239,7 +239,7 @@ namespace BelmeZa
             float timeToProcess = 0.0f;
             Action<float> updateTimeProcess = (aTime) => timeToProcess = aTime;
 
-            // The tester is loaded once and kept for later calibrations, until Dispose destroys it.
+            // The tester is loaded once and kept for later calibrations, until Dispose destroys and drops it.
             if(m_CurrentTester as UnityEngine.Object == null)
             {
                 yield return m_QualityTestItem.Load();
@@ -469,6 +469,16 @@ namespace BelmeZa
                         Destroy(obj);
                     }
                 }
+
+                // The tester and an instantiated saturator go with their objects, so the next test
+                // loads new ones even when it starts in this frame.
+                var saturator = m_CurrentSaturator as Component;
+                if(saturator != null && m_InstantiatedObjects.Contains(saturator.gameObject))
+                {
+                    m_CurrentSaturator = null;
+                }
+                m_CurrentTester = null;
+                m_InstantiatedObjects.Clear();
             }
         }
 
