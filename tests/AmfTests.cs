@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
@@ -8,6 +9,8 @@ using com.garrarel.common.messaging.tuple;
 using Snowstorm.Serialization.Amf;
 using Snowstorm.Serialization.Amf.Amf3;
 using Snowstorm.Serialization.Amf.Attribute;
+using Snowstorm.Serialization.Amf.Base;
+using Snowstorm.Serialization.Amf.Utils;
 using Xunit;
 
 namespace Client.Tests
@@ -20,6 +23,7 @@ namespace Client.Tests
         public int Id;
         public AmfNode Next;
         [Transient] public string Scratch;
+        internal int Rank { get; set; }
     }
 
     [RemoteClass(alias = "amf.test.Ext")]
@@ -143,6 +147,8 @@ namespace Client.Tests
             Assert.Equal((7, 2, "prop"), (c.A.Id, c.Nodes[1].Id, c.Name));
             Assert.Equal(g.Dict, c.Dict);
             Assert.Null(c.A.Scratch);
+            // Non-public flags reach a property whose getter is not public.
+            Assert.Equal(2, Cloner.Clone(new AmfNode { Rank = 2 }, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Rank);
         }
 
         [Fact]
@@ -225,6 +231,26 @@ namespace Client.Tests
             Assert.Equal(new[] { 1.5f }, r.LFs);
             Assert.Equal(9L, r.Map["k"]);
             Assert.Same(r.Map, r.Map2);
+
+            // A string read for an enum target is the enum member.
+            var input = new Input(new AMFBinaryReader(new MemoryStream(AmfUtils.Serialize("Green"))));
+            input.enforceAMF3();
+            Assert.Equal(AmfColor.Green, new Deserializer().deserialize(input, typeof(AmfColor)));
+        }
+
+        [Fact]
+        public void OutputMarksXmlAndResetStartsNewTables()
+        {
+            var stream = new MemoryStream();
+            var output = new Output(new AMFBinaryWriter(stream));
+            output.enforceAMF3();
+            output.writeString("x");
+            output.reset();
+            output.writeString("x");
+            output.writeXML("<a/>");
+            Assert.Equal("06-03-78-06-03-78-0B-09-3C-61-2F-3E", BitConverter.ToString(stream.ToArray()));
+            Assert.False(DataTypes.isComplexType(DataTypes.CORE_BOOLEAN));
+            Assert.True(DataTypes.isComplexType(DataTypes.CORE_ARRAY));
         }
     }
 }

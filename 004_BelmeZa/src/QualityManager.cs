@@ -239,7 +239,7 @@ namespace BelmeZa
             float timeToProcess = 0.0f;
             Action<float> updateTimeProcess = (aTime) => timeToProcess = aTime;
 
-            // The tester is loaded once and kept for later calibrations, until Dispose destroys and drops it.
+            // The tester is loaded when none is held; Dispose destroys and drops it after each test.
             if(m_CurrentTester as UnityEngine.Object == null)
             {
                 yield return m_QualityTestItem.Load();

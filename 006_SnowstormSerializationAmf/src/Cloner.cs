@@ -238,7 +238,7 @@ result={1}", list.ListDump(), target.ListDump());
                 if (!isCloning)
                     continue;
 
-                object fieldValue = propertyInfo.GetGetMethod().Invoke(obj, null);
+                object fieldValue = propertyInfo.GetGetMethod(true).Invoke(obj, null);
 
                 var clonedFieldValue = CloneImpl(fieldValue, bindingAttr);
                 propertyInfo.SetValue(objectClone, clonedFieldValue, null);

@@ -18,7 +18,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
     public class Output : BaseOutput, IOutput
     {
         /// <summary>
-        /// String and class tables for this writer. They live as long as the Output does.
+        /// String and class tables for this writer. They live until reset.
         /// </summary>
         private class RefStorage
         {
@@ -789,7 +789,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
 
         public void writeXML(string xml)
         {
-            bufWritter.Write((byte)0x0F);
+            bufWritter.Write((byte)0x0B);
             putString(xml);
         }
 
@@ -805,6 +805,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
         public void reset()
         {
             clearReferences();
+            refStorage = new RefStorage();
         }
     }
 }

@@ -176,6 +176,10 @@ namespace Snowstorm.Serialization.Amf.Base
 					return "Vector<Number>";
 				case (CORE_VECTOR_OBJECT):
 					return "Vector<Object>";
+                case (CORE_DICTIONARY):
+                    return "Dictionary";
+                case (CORE_INTEGER):
+                    return "Integer";
                     
                 case (OPT_REFERENCE):
                     return "Reference";
@@ -225,7 +229,7 @@ namespace Snowstorm.Serialization.Amf.Base
          */
         public static Boolean isComplexType(byte type)
         {
-            return (type >= CORE_ARRAY) || !(type > CORE_OBJECT);
+            return (type >= CORE_ARRAY) && !(type > CORE_OBJECT);
         }
 
         public static Boolean isCustomType(byte type)

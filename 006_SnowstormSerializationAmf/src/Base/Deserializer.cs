@@ -39,16 +39,15 @@ namespace Snowstorm.Serialization.Amf.Base
                     parsedObject = input.readNumber(target);
                     break;
                 case DataTypes.CORE_STRING:
-                    // When the target is exactly typeof(System.Enum), the string is looked up as a
-                    // property name on that type. If no property matches, the raw string is
-                    // returned.
-                    if (target != null && target == typeof(System.Enum))
+                    // When the target is an enum type, the string is looked up as a member name on
+                    // that type. If no member matches, the raw string is returned.
+                    if (target != null && target.IsEnum)
                     {
                         var value = input.readString(target);
-                        var propInfo = target.GetProperty(value);
-                        if (propInfo != null)
+                        var fieldInfo = target.GetField(value, BindingFlags.Public | BindingFlags.Static);
+                        if (fieldInfo != null)
                         {
-                            parsedObject = propInfo.GetGetMethod().Invoke(target, null);
+                            parsedObject = fieldInfo.GetValue(null);
                         }
                         else
                         {
