@@ -181,6 +181,24 @@ namespace Client.Tests
                 Assert.InRange((answer.ServerTime.CurrentTime - DateTime.UtcNow).TotalSeconds, -5, 5);
                 f.Driver.Session = new Session("forged");
                 Assert.Equal(401, Assert.IsType<TCPHandshakeException>(f.Connect()).ErrorCode);
+
+                // A malformed answer reaches the handler as its exception.
+                var http = new HttpListener();
+                int port = Net.FreePort();
+                http.Prefixes.Add(string.Format("http://{0}:{1}/", Net.Host, port));
+                http.Start();
+                ThreadPool.QueueUserWorkItem(s =>
+                {
+                    var context = http.GetContext();
+                    context.Response.ContentType = EContentType.TildeSeparatedString.HeaderRepresentation;
+                    context.Response.Close(Encoding.UTF8.GetBytes("t~h"), false);
+                });
+                Exception error = null;
+                got.Reset();
+                new SessionAuthenticator(Net.Host, port).Authenticate(f.Channel, (status, e, r) => { error = e; got.Set(); });
+                Assert.True(got.Wait(10000));
+                Assert.IsType<InvalidAuthenticationResponseFormatException>(error);
+                http.Close();
             }
         }
 
@@ -194,6 +212,20 @@ namespace Client.Tests
                 Send(f.Driver, f.Channel).AddResponseHandler(r => response = r);
                 Assert.True(Net.Pump(f.Driver, () => response != null));
                 Assert.Equal(new object[] { 7, "x" }, response.result.value);
+            }
+        }
+
+        [Fact]
+        public void DisconnectBeforeAnyConnectAndAfterAFailedOne()
+        {
+            using (var f = new Net(c => { }))
+            {
+                var client = new SnowstormTcpClient(f.Channel);
+                client.Disconnect();
+                Exception failure = null;
+                client.Connect(IPEndPointUtils.GetEndPoint(Net.Host, Net.FreePort()), e => failure = e);
+                Assert.True(Net.Pump(f.Driver, () => failure != null));
+                client.Disconnect();
             }
         }
 
@@ -326,6 +358,10 @@ namespace Client.Tests
             driver.AddGlobalExceptionListener(listener);
             var channel = new FakeChannel(driver);
             var got = new List<object>();
+            // A listener that removes itself and adds another while handling; the one after it still hears.
+            Action<RemoteProcedureNotification> once = null;
+            once = n => { driver.RemoveNotificationListener(once); driver.AddNotificationListener<RemoteProcedureNotification>(m => { }); };
+            driver.AddNotificationListener(once);
             driver.AddNotificationListener<RemoteProcedureNotification>(n => got.Add(n));
             Action<int, object> deliver = (seq, data) => { channel.Receive(seq, data); driver.Update(); };
 
@@ -354,7 +390,8 @@ namespace Client.Tests
         [InlineData(100)]
         public void FramesSplitAcrossReadsOrSeveralInOneRead(int chunk)
         {
-            byte[] bytes = { 0, 0, 0, 7, 1, 2, 3, 0, 0, 0, 6, 4, 5, 0, 0, 0, 5, 9 };
+            // An empty frame (length 4) carries nothing, and the frames after it still come.
+            byte[] bytes = { 0, 0, 0, 7, 1, 2, 3, 0, 0, 0, 4, 0, 0, 0, 6, 4, 5, 0, 0, 0, 5, 9 };
             var reader = new TCPMessageReader();
             for (int i = 0; i < bytes.Length; i += chunk)
                 reader.ReadFromStream(new MemoryStream(bytes, i, Math.Min(chunk, bytes.Length - i)));

@@ -134,6 +134,8 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 		{
 			if(isConnecting)
 			{
+				// A client left by a failed attempt is closed before the new one replaces it.
+				tcpClient?.Close();
 				tcpClient = new TcpClient(remoteEP.AddressFamily);
 				// Both socket timeouts use the configured WriteTimeout, in milliseconds.
 				tcpClient.ReceiveTimeout = tcpClient.SendTimeout = this.channel.Configuration.WriteTimeout;
@@ -384,17 +386,22 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 			// Cleared first so a queued connect that has not run yet opens no socket.
 			isConnecting = false;
 
-			this.StopBackgroundWorker();
-
-			tcpClient.Close();
-
-			tcpStream.Close();
-			tcpStream = null;
-			isHandshaken = false;
-
-			lock(outboundQueue)
+			// Taken as a tick takes it, so no tick is using the stream while it closes. Before any
+			// connect, or after a failed one, there is no client or no stream to close.
+			lock(this)
 			{
-				outboundQueue.Clear();
+				this.StopBackgroundWorker();
+
+				tcpClient?.Close();
+
+				tcpStream?.Close();
+				tcpStream = null;
+				isHandshaken = false;
+
+				lock(outboundQueue)
+				{
+					outboundQueue.Clear();
+				}
 			}
 		}
 

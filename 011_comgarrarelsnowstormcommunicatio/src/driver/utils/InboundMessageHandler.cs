@@ -199,7 +199,8 @@ namespace com.garrarel.snowstorm.communication.driver.utils
 			{
 				HashSet<MessageListenerInfo> hashSet = this.notificationsListeners[key];
 				object[] parameters = new object[]{ notification };
-				foreach(MessageListenerInfo info in hashSet)
+				// A copy, so a listener may add or remove listeners while it handles the notification.
+				foreach(MessageListenerInfo info in new List<MessageListenerInfo>(hashSet))
 				{
 					info.method.Invoke(info.target, parameters);
 				}

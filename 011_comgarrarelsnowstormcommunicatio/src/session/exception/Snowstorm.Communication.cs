@@ -444,7 +444,8 @@ namespace com.garrarel.snowstorm.communication.session
                 {
                     try
                     {
-                        var response = request2.EndGetResponse(result);
+                        // Disposed on every path, so the connection is released.
+                        using var response = request2.EndGetResponse(result);
 
                         // The content type must equal the tilde-separated representation exactly.
                         // Any other value is reported as NotFound with no response object.

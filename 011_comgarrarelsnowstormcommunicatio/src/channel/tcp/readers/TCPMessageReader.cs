@@ -106,7 +106,7 @@ namespace com.garrarel.snowstorm.communication.channel.tcp.readers
 								readingHeader = true;
 								readingMessage = false;
 
-								break; // We can't reliably find out if we have more messages if the last was a headerless message...
+								continue; // The bytes after it start the next header
 							}
 
 							// If we came back for more in the message, yes, this can happen...
