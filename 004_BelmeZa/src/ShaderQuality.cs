@@ -25,8 +25,8 @@ namespace BelmeZa
         void QualityManager_OnQualityChange(int a_NewQuality, QualitySettings a_NewQualitySettings)
         {
             // maximumLOD is set on the shader itself, so it affects every material that uses this
-            // shader.
-            GetComponent<Renderer>().material.shader.maximumLOD = a_NewQualitySettings.m_ShaderLOD;
+            // shader. The shared material is read, so no per-renderer copy is made.
+            GetComponent<Renderer>().sharedMaterial.shader.maximumLOD = a_NewQualitySettings.m_ShaderLOD;
         }
     }
 }

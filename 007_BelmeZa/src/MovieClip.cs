@@ -439,6 +439,9 @@ namespace BelmeZa
 		// Clean up preview GameObject
 		public	void	CleanUpPreview ()
 		{
+			// The preview skeleton lives in the shared system, so it is deleted with the preview.
+			if (mc != null && mc.skeletonId != invalidSkeletonId)
+				sys.DeleteSkeleton (mc.skeletonId);
 			if (meshRenderer != null)
 			{
 				var mf = meshRenderer.gameObject.GetComponent<MeshFilter>();

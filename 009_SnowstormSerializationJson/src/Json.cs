@@ -39,7 +39,8 @@ namespace Snowstorm.Serialization.Json
         public static string ToJson<T>(T obj, bool prettyPrint = false, bool stripMetaData = true) where T : class
         {
             fsData data;
-            Serializer.TrySerialize(obj, out data);
+            // AssertSuccess throws when serialization fails, as FromJson does.
+            Serializer.TrySerialize(obj, out data).AssertSuccess();
             // Stripping removes the $type, $id, $ref and $version keys, so polymorphic members and
             // shared references cannot be rebuilt from this output.
             if (stripMetaData) fsSerializer.StripDeserializationMetadata(ref data);

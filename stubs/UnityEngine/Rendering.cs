@@ -45,9 +45,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The first material (the engine would hand out a copy sharing its Shader).</summary>
-        public Material material { get { return sharedMaterial; } }
-
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; }
 
         public bool receiveShadows { get; set; }

@@ -74,6 +74,9 @@ namespace Snowstorm.IglooUtils.Resources
 				// parameter type fails this lookup.
 				DataGetResources = dataClass
 					.GetMethod("GetResources", new []{rdataClass});
+				// GetMethod gives null, not an exception, when a signature no longer matches.
+				if (RDataFromPath == null || DataGetResources == null)
+					throw new MissingMethodException(IglooResourceLoadingConstants.RdataCname + ".FromPath or " + IglooResourceLoadingConstants.DataCname + ".GetResources");
 				// Set only after every lookup above has returned.
 				IsInit = true;
 			}
