@@ -91,7 +91,7 @@ namespace Client.Tests
     }
 
     /// <summary>
-    /// Answers both handshakes, then hands the connection to serve.
+    /// Answers both handshakes (the HTTP one with answer, when given), then hands the connection to serve.
     /// </summary>
     internal sealed class TestServer : IDisposable
     {
@@ -99,7 +99,7 @@ namespace Client.Tests
         private readonly TcpListener tcp;
         private readonly List<TcpClient> clients = new List<TcpClient>();
 
-        public TestServer(int httpPort, int tcpPort, Action<TcpClient> serve)
+        public TestServer(int httpPort, int tcpPort, Action<TcpClient> serve, string answer = null)
         {
             tcp = new TcpListener(IPEndPointUtils.GetEndPoint(Net.Host, tcpPort));
             tcp.Start();
@@ -112,7 +112,7 @@ namespace Client.Tests
                     var context = http.GetContext();
                     string token = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd())["token"] ?? Guid.NewGuid().ToString("N");
                     context.Response.ContentType = EContentType.TildeSeparatedString.HeaderRepresentation;
-                    context.Response.Close(Encoding.UTF8.GetBytes(string.Join("~", token, Net.Host, tcpPort, 0, false)), false);
+                    context.Response.Close(Encoding.UTF8.GetBytes(answer ?? string.Join("~", token, Net.Host, tcpPort, 0, false)), false);
                 }
             });
             Run(() =>
@@ -183,22 +183,15 @@ namespace Client.Tests
                 Assert.Equal(401, Assert.IsType<TCPHandshakeException>(f.Connect()).ErrorCode);
 
                 // A malformed answer reaches the handler as its exception.
-                var http = new HttpListener();
                 int port = Net.FreePort();
-                http.Prefixes.Add(string.Format("http://{0}:{1}/", Net.Host, port));
-                http.Start();
-                ThreadPool.QueueUserWorkItem(s =>
-                {
-                    var context = http.GetContext();
-                    context.Response.ContentType = EContentType.TildeSeparatedString.HeaderRepresentation;
-                    context.Response.Close(Encoding.UTF8.GetBytes("t~h"), false);
-                });
                 Exception error = null;
                 got.Reset();
-                new SessionAuthenticator(Net.Host, port).Authenticate(f.Channel, (status, e, r) => { error = e; got.Set(); });
-                Assert.True(got.Wait(10000));
+                using (new TestServer(port, Net.FreePort(), c => { }, "t~h"))
+                {
+                    new SessionAuthenticator(Net.Host, port).Authenticate(f.Channel, (status, e, r) => { error = e; got.Set(); });
+                    Assert.True(got.Wait(10000));
+                }
                 Assert.IsType<InvalidAuthenticationResponseFormatException>(error);
-                http.Close();
             }
         }
 
