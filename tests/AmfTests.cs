@@ -95,7 +95,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void J1_RoundTripGivesEqualGraph()
+        public void RoundTripGivesEqualGraph()
         {
             var g = NewGraph();
             g.Self = g;
@@ -124,7 +124,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void J1_UnregisteredClassNameGivesASObject()
+        public void UnregisteredClassNameGivesASObject()
         {
             var unknown = new ASObject("amf.test.NobodyRegisteredThis") { { "a", 1 }, { "b", "x" } };
             var r = RoundTrip<ASObject>(unknown);
@@ -134,7 +134,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void J2_CloneIsDeepAndSkipsTransient()
+        public void CloneIsDeepAndSkipsTransient()
         {
             var g = NewGraph();
             var c = Cloner.Clone(g);
@@ -152,7 +152,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void J4_InitializeRegistersOnce()
+        public void InitializeRegistersOnce()
         {
             const string name = "com.garrarel.common.messaging.tuple.Tuple2";
             AmfSerializationAssembly.Initialize();

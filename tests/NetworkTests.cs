@@ -168,7 +168,7 @@ namespace Client.Tests
             driver.SendRequest<RemoteProcedureRequest, RemoteProcedureResponse>(new RemoteProcedureRequest { providerCName = "p", procedureName = "echo", parameters = new List<object> { 7, "x" } }, channel);
 
         [Fact]
-        public void J8_HandshakeGivesSessionEndPointCompressionAndTcpRefusesTokenNotIssued()
+        public void HandshakeGivesSessionEndPointCompressionAndTcpRefusesTokenNotIssued()
         {
             using (var f = new Net(true))
             {
@@ -196,7 +196,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void J9_TcpChannelExchangesFrames()
+        public void TcpChannelExchangesFrames()
         {
             using (var f = new Net())
             {
@@ -281,7 +281,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void J10_DriverDispatchesResponseAndNotificationOnlyDuringUpdate()
+        public void DriverDispatchesResponseAndNotificationOnlyDuringUpdate()
         {
             using (var f = new Net())
             {

@@ -36,7 +36,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void J5_PrefabsDescribeTheHierarchyBreadthFirst()
+        public void PrefabsDescribeTheHierarchyBreadthFirst()
         {
             Entity r = Make("R", new Health { points = 10 }, new Look { Skin = new Skin() }), a = Make("A"), b = Make("B"), c = Make("C");
             r.Name = "r-live";
@@ -78,7 +78,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void J6_AdaptorHandsOutInitialisedClonesAndReconstructsFromTransport()
+        public void AdaptorHandsOutInitialisedClonesAndReconstructsFromTransport()
         {
             var adaptor = new EntityPrefabAdaptor();
             PrefabManager.Instance.AddAdaptor(adaptor);
@@ -155,7 +155,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void J7_ModelsFromTransportEntitiesAreCachedAndFoundByOwnerAndParent()
+        public void ModelsFromTransportEntitiesAreCachedAndFoundByOwnerAndParent()
         {
             var cache = EntityModelCache.Instance;
             cache.Clear();

@@ -52,7 +52,7 @@ namespace Client.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void J11_ProviderCallsOfflineAndOnline(bool compression)
+        public void ProviderCallsOfflineAndOnline(bool compression)
         {
             using (var f = new Net(compression, "echo"))
             {
