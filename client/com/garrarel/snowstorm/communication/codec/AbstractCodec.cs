@@ -3,7 +3,7 @@ using com.garrarel.snowstorm.communication.channel;
 using com.garrarel.snowstorm.communication.codec.attributes;
 using com.garrarel.snowstorm.communication.contenttype;
 using com.garrarel.snowstorm.communication.processable;
-using LZ4s;
+using LZ4;
 
 namespace com.garrarel.snowstorm.communication.codec
 {

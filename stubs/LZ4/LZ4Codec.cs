@@ -1,8 +1,8 @@
-// Replacement for the LZ4s block codec: hands on to the NuGet package K4os.Compression.LZ4.
+// Replacement for the LZ4 block codec (lz4net's LZ4.LZ4Codec, not served here): hands on to the NuGet package K4os.Compression.LZ4.
 using System;
 using Lz4 = K4os.Compression.LZ4.LZ4Codec;
 
-namespace LZ4s
+namespace LZ4
 {
     public static class LZ4Codec
     {
