@@ -40,9 +40,7 @@ namespace Snowstorm.Serialization.Amf
                 var protocollIn = new Input(bufReader);
                 protocollIn.enforceAMF3();
 
-                var deserializedSource = deserializer.deserialize(protocollIn, typeof(object));
-
-                return deserializedSource;
+                return deserializer.deserialize(protocollIn, typeof(object));
             }
         }
 

@@ -26,8 +26,7 @@ namespace Snowstorm.Serialization.Amf
         {
             // Public-only binding is applied to every nested object as well, since the flags are
             // passed down unchanged.
-            var clone = CloneImpl(obj, BindingFlags.Instance | BindingFlags.Public) as T;
-            return clone;
+            return CloneImpl(obj, BindingFlags.Instance | BindingFlags.Public) as T;
         }
 
         /// <summary>
@@ -44,8 +43,7 @@ namespace Snowstorm.Serialization.Amf
         {
             // bindingAttr is passed down unchanged, so it decides which members are copied at
             // every level of the graph.
-            var clone = CloneImpl(obj, bindingAttr) as T;
-            return clone;
+            return CloneImpl(obj, bindingAttr) as T;
         }
 
         /// <summary>

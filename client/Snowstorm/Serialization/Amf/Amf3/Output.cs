@@ -287,8 +287,7 @@ namespace Snowstorm.Serialization.Amf.Amf3
         public static double ToUnixTime(System.DateTime date)
         {
             var epoch = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
-            double milliSeconds = (date.ToUniversalTime() - epoch).TotalMilliseconds;
-            return milliSeconds;
+            return (date.ToUniversalTime() - epoch).TotalMilliseconds;
         }
 
         /// <summary>
@@ -754,18 +753,17 @@ namespace Snowstorm.Serialization.Amf.Amf3
         public string getClassName(object obj)
         {
             string result = "";
-            object o = obj;
             // Find class name
-            if (o != null)
+            if (obj != null)
             {
-                Type type = o.GetType();
-                if (o is ASObject)
+                Type type = obj.GetType();
+                if (obj is ASObject)
                 {
-                    result = ((ASObject)o).TypeName;
+                    result = ((ASObject)obj).TypeName;
                 }
-                else if (o is ASObjectList)
+                else if (obj is ASObjectList)
                 {
-                    result = ((ASObjectList)o).ListType;
+                    result = ((ASObjectList)obj).ListType;
                 }
                 else
                 {
