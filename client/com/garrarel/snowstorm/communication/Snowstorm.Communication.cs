@@ -383,20 +383,20 @@ namespace com.garrarel.snowstorm.communication.session
 
             Log.Debug("Sending HTTP handshake to '{0}'", endPoint);
 
-            var request2 = (HttpWebRequest)WebRequest.Create(endPoint);
-            request2.Method = "POST";
-            request2.Headers.Add(HttpRequestHeader.Pragma, "no-cache");
-            request2.Headers.Add(EManticoreHeaders.COMMUNICATION_PROTOCOL, channel.Protocol.Name);
-            request2.ContentType = EContentType.UrlEncodedForm.HeaderRepresentation;
+            var webRequest = (HttpWebRequest)WebRequest.Create(endPoint);
+            webRequest.Method = "POST";
+            webRequest.Headers.Add(HttpRequestHeader.Pragma, "no-cache");
+            webRequest.Headers.Add(EManticoreHeaders.COMMUNICATION_PROTOCOL, channel.Protocol.Name);
+            webRequest.ContentType = EContentType.UrlEncodedForm.HeaderRepresentation;
             // ContentLength has to be set before GetRequestStream is called, because
             // HttpWebRequest rejects changes after the request has started.
-            request2.ContentLength = request.Length;
+            webRequest.ContentLength = request.Length;
             // The connection is closed after the handshake response, so no pooled connection is
             // reused for a later handshake.
-            request2.KeepAlive = false;
+            webRequest.KeepAlive = false;
             // The body is sent straight away instead of waiting for a "100 Continue" reply from
             // the handshake server.
-            request2.ServicePoint.Expect100Continue = false;
+            webRequest.ServicePoint.Expect100Continue = false;
 
             Action<WebException> handleWebException = exception =>
             {
@@ -429,7 +429,7 @@ namespace com.garrarel.snowstorm.communication.session
 
             try
             {
-                using (var stream = request2.GetRequestStream())
+                using (var stream = webRequest.GetRequestStream())
                 {
                     using (var writer = new StreamWriter(stream))
                     {
@@ -440,12 +440,12 @@ namespace com.garrarel.snowstorm.communication.session
 
                 // The callback runs on a thread-pool thread, so resultHandler is invoked there and
                 // not on the caller's thread. Any exception is caught inside it and handed on.
-                request2.BeginGetResponse(result =>
+                webRequest.BeginGetResponse(result =>
                 {
                     try
                     {
                         // Disposed on every path, so the connection is released.
-                        using var response = request2.EndGetResponse(result);
+                        using var response = webRequest.EndGetResponse(result);
 
                         // The content type must equal the tilde-separated representation exactly.
                         // Any other value is reported as NotFound with no response object.

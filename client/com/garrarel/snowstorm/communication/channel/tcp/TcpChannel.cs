@@ -164,9 +164,8 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 			TcpFrameDecoder.Frame f = frameDecoder.Decode(receivedContent);
 			AbstractCodec codec = GetCodecForMessageType(f.MessageType);
 			object messageContentObject = codec.Deserialize(f.MessageContent, this);
-			ProcessedInboundMessage processedInboundMessage = new ProcessedInboundMessage(this, f.SequenceId, f.MessageType, messageContentObject);
 
-			return processedInboundMessage;
+			return new ProcessedInboundMessage(this, f.SequenceId, f.MessageType, messageContentObject);
 		}
 
 		protected byte[] PrepareMessage(ProcessableOutboundMessage message)

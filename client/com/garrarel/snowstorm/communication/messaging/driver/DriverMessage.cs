@@ -19,9 +19,9 @@ namespace com.garrarel.snowstorm.communication.messaging.driver
 		{
 		}
 
-		public DriverMessage(DriverMessageTypes message)
+		public DriverMessage(DriverMessageTypes type)
 		{
-			Type = message;
+			Type = type;
 			ExtraContent = null;
 		}
 

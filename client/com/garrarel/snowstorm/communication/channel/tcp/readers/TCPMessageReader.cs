@@ -97,7 +97,7 @@ namespace com.garrarel.snowstorm.communication.channel.tcp.readers
 							messageLength = BitConverter.ToInt32(headerBytes, 0);
 							// The length counts its own 4 header bytes, e.g. a header value of 10
 							// means 6 payload bytes.
-							messageLength -= 4;
+							messageLength -= MESSAGE_HEADER_SIZE;
 							header.SetLength(0);
 
 							// Might have received a message with no content, in this case, it means we read its header (size == 0) and should prepare to read the next.
