@@ -14,27 +14,22 @@ namespace BelmeZa
 
         public IEnumerator LoadResources(RData aData)
         {
-            var operation = Resources.Load(aData.ResourcesName, aData.type);
-            if (operation == null && Data.GetObjectInEditor != null)
+            var asset = Resources.Load(aData.ResourcesName, aData.type);
+            if (asset == null && Data.GetObjectInEditor != null)
             {
-                operation = Data.GetObjectInEditor(aData);
+                asset = Data.GetObjectInEditor(aData);
             }
-            yield return operation;
+            yield return asset;
 
         }
         public IEnumerator LoadLevel(RData aData)
         {
-            var operation = SceneManager.LoadSceneAsync(aData.name);
-            yield return operation;
+            yield return SceneManager.LoadSceneAsync(aData.name);
         }
 
         public Object GetResources(RData aData)
         {
-            Object operation = null;
-
-            operation = Resources.Load(aData.ResourcesName, aData.type);
-
-            return operation;
+            return Resources.Load(aData.ResourcesName, aData.type);
         }
         public bool IsAvailable(RData aData, out string aErrorMessage)
         {

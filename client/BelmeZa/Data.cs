@@ -119,9 +119,7 @@ namespace BelmeZa
 
             yield return Operation.coroutine;
 
-            var Instance = Operation.Value;
-
-            switch (RDataDictionary.UpdateCacheInstance(aData, Instance))
+            switch (RDataDictionary.UpdateCacheInstance(aData, Operation.Value))
             {
                 case RDataAddResult.None: break;
                 case RDataAddResult.Added: break;
@@ -140,9 +138,7 @@ namespace BelmeZa
         {
             s_TempLoader = s_TempLoader != null ? s_TempLoader : CreateDefaultLoader();
 
-            Object Operation = s_TempLoader.GetResources(aData);
-
-            return Operation;
+            return s_TempLoader.GetResources(aData);
         }
 
         private static bool IsAvailable_Default(RData aData, out string aErrorMessage)
@@ -172,11 +168,7 @@ namespace BelmeZa
             if (Application.isPlaying)
                 GameObject.DontDestroyOnLoad(lGameObject);
 
-            HideFlags lFlags;
-
-            lFlags = HideFlags.HideAndDontSave;
-
-            lGameObject.hideFlags = lFlags;
+            lGameObject.hideFlags = HideFlags.HideAndDontSave;
             var lRes = lGameObject.AddComponent<BaseLoader>();
             s_TempLoader = lRes;
             return lRes;

@@ -97,20 +97,20 @@ namespace BelmeZa
 			u = 1.0f / u;
 
 			// cache matrix elements
-			float ad = d * u;
-			float db = -b * u;
-			float ca = -c * u;
-			float bc = a * u;
+			float newA = d * u;
+			float newB = -b * u;
+			float newC = -c * u;
+			float newD = a * u;
 
-			d = bc;
-			b = db;
-			c = ca;
-			a = ad;
+			d = newD;
+			b = newB;
+			c = newC;
+			a = newA;
 
 			// update tx and ty
 			float tx_ = tx;
-			tx = -ad * tx - ca * ty;
-			ty = -bc * ty - db * tx_;
+			tx = -newA * tx - newC * ty;
+			ty = -newD * ty - newB * tx_;
 		}
 
 		public	void	Identity ()

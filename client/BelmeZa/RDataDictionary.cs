@@ -132,11 +132,11 @@ namespace BelmeZa
             return true;
         }
 
-        internal static RDataAddResult UpdateCacheInstance(RData data, UnityEngine.Object obj)
+        internal static RDataAddResult UpdateCacheInstance(RData data, UnityEngine.Object instance)
         {
             if (m_RDataInstances.ContainsKey(data))
             {
-                m_RDataInstances[data].Update(obj);
+                m_RDataInstances[data].Update(instance);
                 return RDataAddResult.Added;
             }
 
