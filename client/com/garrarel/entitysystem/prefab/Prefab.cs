@@ -36,8 +36,7 @@ namespace com.garrarel.entitysystem.prefab
             if(entity == null)
                 throw new ArgumentNullException("entity");
 
-            var prefab = Instantiate_private(entity);
-            return prefab;
+            return Instantiate_private(entity);
         }
 
         public static List<Prefab> Instantiate(IEntity entity, bool includeChildren)
@@ -70,8 +69,7 @@ namespace com.garrarel.entitysystem.prefab
             if(entities == null)
                 throw new ArgumentNullException("entities");
 
-            var list = Instantiate(entities, false);
-            return list;
+            return Instantiate(entities, false);
         }
 
         public static List<Prefab> Instantiate(IEnumerable<IEntity> entities, bool includeChildren)
@@ -141,15 +139,15 @@ namespace com.garrarel.entitysystem.prefab
                 throw new ArgumentNullException("gameObject");
 
             var l = new List<Prefab>();
-            var entStack = new List<IGameObject>(){ gameObject };
+            var entQueue = new List<IGameObject>(){ gameObject };
 
-            while(entStack.Count > 0)
+            while(entQueue.Count > 0)
             {
-                var obj = entStack[0];
-                entStack.RemoveAt(0);
+                var current = entQueue[0];
+                entQueue.RemoveAt(0);
 
-                entStack.AddRange(obj.Children);
-                l.Add(Instantiate_private((IEntity) obj));
+                entQueue.AddRange(current.Children);
+                l.Add(Instantiate_private((IEntity) current));
             }
 
             return l;

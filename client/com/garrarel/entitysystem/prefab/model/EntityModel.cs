@@ -60,7 +60,7 @@ namespace com.garrarel.entitysystem.prefab.model
         /// </summary>
         public static EntityModel Instantiate(TransportEntity transportEntity)
         {
-            var model = new EntityModel
+            return new EntityModel
             {
                 entityId = transportEntity.entityId,
                 ownerId = transportEntity.ownerId,
@@ -70,8 +70,6 @@ namespace com.garrarel.entitysystem.prefab.model
                 dataComponents = transportEntity.dataComponents,
                 keyValueStore = transportEntity.keyValueStore
             };
-
-            return model;
         }
 
         public static List<EntityModel> Instantiate(IEnumerable<TransportEntity> transportEntities)
@@ -100,9 +98,7 @@ namespace com.garrarel.entitysystem.prefab.model
             if(type == null)
                 throw new ArgumentNullException("type");
 
-            var hasDataComponent = GetDataComponent(type, true) != null;
-
-            return hasDataComponent;
+            return GetDataComponent(type, true) != null;
         }
 
         public bool HasDataComponent(Type type, bool strictType)
@@ -110,9 +106,7 @@ namespace com.garrarel.entitysystem.prefab.model
             if(type == null)
                 throw new ArgumentNullException("type");
 
-            var hasDataComponent = GetDataComponent(type, strictType) != null;
-
-            return hasDataComponent;
+            return GetDataComponent(type, strictType) != null;
         }
 
         public T GetDataComponent<T>() where T: class
@@ -151,7 +145,7 @@ namespace com.garrarel.entitysystem.prefab.model
             {
                 foreach(var com in dataComponents)
                 {
-                    dataCom = com as object;
+                    dataCom = com;
 
                     if(type == dataCom.GetType())
                     {
@@ -163,7 +157,7 @@ namespace com.garrarel.entitysystem.prefab.model
             {
                 foreach(var com in dataComponents)
                 {
-                    dataCom = com as object;
+                    dataCom = com;
 
                     // Non-strict mode also accepts subclasses and implementers of type.
                     if(type.IsAssignableFrom(dataCom.GetType()))
@@ -219,7 +213,7 @@ namespace com.garrarel.entitysystem.prefab.model
             {
                 foreach(var com in dataComponents)
                 {
-                    dataCom = com as object;
+                    dataCom = com;
 
                     if(type == dataCom.GetType())
                     {
@@ -231,7 +225,7 @@ namespace com.garrarel.entitysystem.prefab.model
             {
                 foreach(var com in dataComponents)
                 {
-                    dataCom = com as object;
+                    dataCom = com;
 
                     if(type.IsAssignableFrom(dataCom.GetType()))
                     {

@@ -111,9 +111,9 @@ namespace com.garrarel.snowstorm.rpc.router
 		/// </summary>
 		private void AddRoute(CompositeKey key, Route route)
 		{
-			Route conflictingRoute;
+			Route existingRoute;
 
-			if (remoteProcedureRoutes.TryGetValue(key, out conflictingRoute))
+			if (remoteProcedureRoutes.TryGetValue(key, out existingRoute))
 			{
 				Log.Error(	"Route Conflict.\r\n"+
 							"##################################################\r\n"+
@@ -125,7 +125,7 @@ namespace com.garrarel.snowstorm.rpc.router
 							"\t[{0}(procedureName = \"{1}\")]\r\n"+
 							"\t{3}\r\n"+
 							"The conflicting route has been discarded.\r\n"+
-							"##################################################", AttributeUtils.GetSimpleName(key.attributeType), key.procedureName, conflictingRoute.methodInfo.ToStringSignature(true), route.methodInfo.ToStringSignature(true));
+							"##################################################", AttributeUtils.GetSimpleName(key.attributeType), key.procedureName, existingRoute.methodInfo.ToStringSignature(true), route.methodInfo.ToStringSignature(true));
 			}
 			else
 			{
